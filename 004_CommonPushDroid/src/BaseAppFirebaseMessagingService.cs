@@ -18,8 +18,8 @@ namespace Common.Push.Droid
 
         public override void OnMessageReceived(RemoteMessage message)
         {
-            // Throws if the payload has no "message" key; the message is then not shown.
-            var scheduler = message.Data["message"];
+            // A payload without a "message" key is still shown, with no text.
+            message.Data.TryGetValue("message", out var scheduler);
             CreateNotification(Ticker, Title, scheduler, message.Data);
         }
 
