@@ -7,6 +7,7 @@
 using System;
 using Common.Bluetooth.Xamarin.Enums;
 using Common.Xamarin.User.Preferences;
+using DeviceCloud.Domain;
 
 namespace Common.Bluetooth.Xamarin.Utils
 {

@@ -151,7 +151,7 @@ namespace TorbeRen.Services
                     sb.Append("Start Mode:\n");
                     sb.Append($"{DeviceSettingUtilities.DeviceStartModeName(communicationController.DeviceStartMode)}\n\n");
 
-                    if (communicationController.DeviceStartMode == StartMode.Delayed)
+                    if (communicationController.DeviceStartMode == StartMode.DelayedTimeStart)
                     {
                         sb.Append("Delayed Start Time:\n");
                         sb.Append($"{DeviceSettingUtilities.DeviceDelayedStartTime(communicationController.DelayedDays, communicationController.DelayedHours, communicationController.DelayedMinutes)}\n\n");
@@ -327,7 +327,7 @@ namespace TorbeRen.Services
                             sb.Append("\n");
                         }
 
-                        string alarmData = alarm.EventData;
+                        string alarmData = alarm.AlarmData;
                         // The unit comes from the first setting with the same data type. With no
                         // match it is empty and no conversion happens.
                         string alarmUoM = FindUnitOfMeasure(trip, alarm.DataType);
@@ -335,7 +335,7 @@ namespace TorbeRen.Services
                         // Adjust units if F
                         if (alarmUoM == "F")
                         {
-                            // EventData is taken to end in one unit character, which is cut off
+                            // AlarmData is taken to end in one unit character, which is cut off
                             // before parsing. So "25.0C" parses as 25.0 and is rewritten with two
                             // decimals and an F. Text that does not parse throws, and the report
                             // stops at the error block.

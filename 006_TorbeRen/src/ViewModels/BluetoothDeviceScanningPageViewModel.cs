@@ -176,17 +176,17 @@ namespace TorbeRen.ViewModels
             ShowNoDevicesFound = false;
             ShowAlert = false;
             IsRefreshing = true;
-            // Transition is raised before scanning and Stopped after the awaited scan, so
+            // Scanning is raised before scanning and NotScanning after the awaited scan, so
             // listeners see both states in this order.
-            RaiseBluetoothStatusChanged(BluetoothServiceState.Transition);
+            RaiseBluetoothStatusChanged(BluetoothServiceState.Scanning);
 
             //Start BLE scan
             await StartScan(10);
 
             IsRefreshing = false;
-            // This Stopped event follows whatever state StartScan raised, including
-            // ScannedNoDevices or NotEnabled.
-            RaiseBluetoothStatusChanged(BluetoothServiceState.Stopped);
+            // This NotScanning event follows whatever state StartScan raised, including
+            // NoDevices or BluetoothNotOn.
+            RaiseBluetoothStatusChanged(BluetoothServiceState.NotScanning);
         }
 
         public void StopScan()
@@ -204,11 +204,11 @@ namespace TorbeRen.ViewModels
                 OpenConnectionAttempts = 0;
                 if (ShowNoDevicesFound)
                 {
-                    RaiseBluetoothStatusChanged(BluetoothServiceState.ScannedNoDevices);
+                    RaiseBluetoothStatusChanged(BluetoothServiceState.NoDevices);
                 }
                 else
                 {
-                    RaiseBluetoothStatusChanged(BluetoothServiceState.Stopped);
+                    RaiseBluetoothStatusChanged(BluetoothServiceState.NotScanning);
                 }
             }
             catch (Exception ex)
@@ -286,12 +286,12 @@ namespace TorbeRen.ViewModels
                 // Reset open connection attempts
                 OpenConnectionAttempts = 0;
 
-                // A missing adapter is reported as NotEnabled, the same state as an adapter that
+                // A missing adapter is reported as BluetoothNotOn, the same state as an adapter that
                 // stays off.
                 if (App.SharedBluetoothAdapter == null)
                 {
                     ShowAlert = true;
-                    RaiseBluetoothStatusChanged(BluetoothServiceState.NotEnabled);
+                    RaiseBluetoothStatusChanged(BluetoothServiceState.BluetoothNotOn);
                     return;
                 }
 
@@ -306,24 +306,24 @@ namespace TorbeRen.ViewModels
                 if (_bluetoothService.IsBluetoothAdapterEnabled)
                 {
                     var devices = await _bluetoothService.StartScan(seconds, false);
-                    // With no devices found, the alert is shown and ScannedNoDevices is raised;
-                    // otherwise Scanning is raised even though the awaited scan has already ended.
+                    // With no devices found, the alert is shown and NoDevices is raised;
+                    // otherwise DevicesInRange, since the awaited scan has already ended.
                     ShowNoDevicesFound = !devices.Any();
 
                     if (ShowNoDevicesFound)
                     {
                         ShowAlert = true;
-                        RaiseBluetoothStatusChanged(BluetoothServiceState.ScannedNoDevices);
+                        RaiseBluetoothStatusChanged(BluetoothServiceState.NoDevices);
                     }
                     else
                     {
-                        RaiseBluetoothStatusChanged(BluetoothServiceState.Scanning);
+                        RaiseBluetoothStatusChanged(BluetoothServiceState.DevicesInRange);
                     }
                 }
                 else
                 {
                     ShowAlert = true;
-                    RaiseBluetoothStatusChanged(BluetoothServiceState.NotEnabled);
+                    RaiseBluetoothStatusChanged(BluetoothServiceState.BluetoothNotOn);
                 }
             }
             catch (Exception ex)

@@ -3,9 +3,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TorbeRen.ViewModels;
-using TorbeRen.Helpers;
+using BridaRa.Helper;
 using Common.Xamarin.Utils;
-using TorbeRen.UserDialogs;
 
 namespace TorbeRen.Views
 {

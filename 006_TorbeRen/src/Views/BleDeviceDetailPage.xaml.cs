@@ -3,11 +3,10 @@ using TorbeRen.CustomControls;
 using TorbeRen.ViewModels;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms.Xaml;
-using TorbeRen.Helpers;
+using BridaRa.Helper;
 
 namespace TorbeRen.Views
 {
-    [XamlFilePath("Views\\BleDeviceDetailPage.xaml")]
     public partial class BleDeviceDetailPage : ContentPage
     {
         private BleDeviceDetailPageViewModel ViewModel;

@@ -2,7 +2,7 @@ using System;
 using Common.Bluetooth.Util;
 using Common.Bluetooth.Xamarin.ViewModels;
 using Common.Xamarin.Utils;
-using TorbeRen.Helpers;
+using BridaRa.Helper;
 using TorbeRen.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

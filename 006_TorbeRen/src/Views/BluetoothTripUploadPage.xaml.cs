@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 using Xamarin.Forms;
-using TorbeRen.Helpers;
+using BridaRa.Helper;
 using TorbeRen.ViewModels;
 using TorbeRen.Services;
 using TorbeRen.CustomControls;

@@ -51,13 +51,13 @@ namespace TorbeRen.Views
                     //#6 Configure --> Wenn Konfiguration -> Scan for BLE Devices
                     case "Config":
                         page = new BluetoothDeviceScanningPage(
-                            new BluetoothDeviceScanningPageViewModel(BluetoothDeviceMode.Configuration));
+                            new BluetoothDeviceScanningPageViewModel(BluetoothDeviceMode.ConfigureDevice));
                         break;
 
                     //#9 Download Data --> Download -> Scan for BLE Devices
                     case "Download":
                         page = new BluetoothDeviceScanningPage(
-                            new BluetoothDeviceScanningPageViewModel(BluetoothDeviceMode.Download));
+                            new BluetoothDeviceScanningPageViewModel(BluetoothDeviceMode.UploadDeviceData));
                         break;
 
                     case "About":

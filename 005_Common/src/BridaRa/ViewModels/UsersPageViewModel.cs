@@ -162,7 +162,7 @@ namespace BridaRa.ViewModels
 
             this._modifySingleUserViewModelAction?.Invoke(viewModel);
             // Pushed onto the current page's navigation stack, so going back returns to this list.
-            await App.Current.GetCurrentPageNavigation().PushAsync(new Views.AddEditUserPage(viewModel));
+            await Application.Current.GetCurrentPageNavigation().PushAsync(new Views.AddEditUserPage(viewModel));
         }
 
         private async Task GetUsers()

@@ -9,7 +9,6 @@
  * be set before either.
  */
 using DeviceCloud.Domain;
-using DeviceCloud.Domain.Extensions;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;

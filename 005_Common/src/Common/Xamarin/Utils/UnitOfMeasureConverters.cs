@@ -1,9 +1,10 @@
 /*
- * Converts temperature between Celsius and Fahrenheit and converts pressure from hPa to inHg and
- * mmHg. Each conversion works either on one value or by rewriting a device setting's Min and Max
- * in place and copying the selected channel's unit label onto it. Rounding is half away from zero:
- * to one decimal for single temperatures and mmHg, and to two decimals for inHg and for the
- * setting's Fahrenheit bounds. The setting overloads change nothing when no channel is selected.
+ * Converts temperature between Celsius and Fahrenheit, converts pressure from hPa to inHg and
+ * mmHg, and converts between inHg and mmHg. Each conversion works either on one value or by
+ * rewriting a device setting's Min and Max in place and copying the selected channel's unit label
+ * onto it. Rounding is half away from zero: to one decimal for single temperatures and mmHg, and
+ * to two decimals for inHg and for the setting's Fahrenheit bounds. The setting overloads change
+ * nothing when no channel is selected.
  */
 using System;
 using Common.Xamarin.Device.Channel;
@@ -118,6 +119,25 @@ namespace Common.Xamarin.Utils
         public static float ConvertTommHg(float reading)
         {
             return (float)Math.Round(reading * 0.7500637554, 1, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// Converts an inHg value to a mmHg value
+        /// </summary>
+        /// <param name="reading">The reading to convert from inHg to mmHg</param>
+        public static float ConvertinHgTommHg(float reading)
+        {
+            // Example: 29.92 inHg becomes 760.0 mmHg after rounding to one place.
+            return (float)Math.Round(reading * 25.4, 1, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// Converts a mmHg value to an inHg value
+        /// </summary>
+        /// <param name="reading">The reading to convert from mmHg to inHg</param>
+        public static float ConvertmmHgToinHg(float reading)
+        {
+            return (float)Math.Round(reading / 25.4, 2, MidpointRounding.AwayFromZero);
         }
     }
 }

@@ -169,8 +169,8 @@ namespace Common.Xamarin.Device.Setting
                                 {
                                     case "mmHg":
                                         {
-                                            Min = Convert.ToDouble(UnitOfMeasureConverters.ConvertTommHg((float)Min));
-                                            Max = Convert.ToDouble(UnitOfMeasureConverters.ConvertTommHg((float)Max));
+                                            Min = Convert.ToDouble(UnitOfMeasureConverters.ConvertinHgTommHg((float)Min));
+                                            Max = Convert.ToDouble(UnitOfMeasureConverters.ConvertinHgTommHg((float)Max));
                                             break;
                                         }
                                 }
@@ -180,8 +180,8 @@ namespace Common.Xamarin.Device.Setting
                                 {
                                     case "inHg":
                                         {
-                                            Min = Convert.ToDouble(UnitOfMeasureConverters.ConvertToinHg((float)Min));
-                                            Max = Convert.ToDouble(UnitOfMeasureConverters.ConvertToinHg((float)Max));
+                                            Min = Convert.ToDouble(UnitOfMeasureConverters.ConvertmmHgToinHg((float)Min));
+                                            Max = Convert.ToDouble(UnitOfMeasureConverters.ConvertmmHgToinHg((float)Max));
                                             break;
                                         }
                                 }

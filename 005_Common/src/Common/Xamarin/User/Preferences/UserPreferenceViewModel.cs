@@ -173,7 +173,7 @@ namespace Common.Xamarin.User.Preferences
                 if (pressureUom == PressureUnitOfMeasure.InchesMercury)
                 {
                     this.UomId = 12;
-                    this.UnitLabel = " inHg";
+                    this.UnitLabel = "inHg";
                     this.UnitName = "Inches Mercury";
                 }
 

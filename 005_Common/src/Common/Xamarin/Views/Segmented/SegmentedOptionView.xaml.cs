@@ -17,6 +17,8 @@ namespace Common.Xamarin.Views.Segmented
 
         public int Index { get; }
         public string Text { get; }
+        public Color SelectedColor { get; }
+        public Color UnselectedColor { get; }
 
         public static readonly BindableProperty SelectedProperty =
             BindableProperty.Create(  

@@ -1,0 +1,80 @@
+// Test-only platform for Xamarin.Forms (main-thread work runs at once; the platform name is
+// settable) and the datalogger text the tests start from.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Common.Bluetooth.Xamarin.Services;
+using Common.Bluetooth.Xamarin.ViewModels;
+using nexus.protocols.ble;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Bluetooth.Tests
+{
+    public static class BleHost
+    {
+        public const string Logger = @"
+[logger]
+name = CC6537-123456
+address = C4:7C:8D:6A:21:F0
+serial = 123456
+product = 2
+battery = 87
+temperature = 21.5
+humidity = 45.2
+start = immediate
+stop = never
+memory = wrap
+unit = C
+alarm = on
+interval = 0 15
+ch1 = 30 60
+ch2 = 2 8
+";
+
+        public static string Platform { get; set; } = "Test";
+
+        public static DataloggerFileAdapter Adapter(string text)
+        {
+            if (!(Device.PlatformServices is Services))
+                Device.PlatformServices = new Services();
+            Platform = "Test";
+            return DataloggerFileAdapter.Parse(text);
+        }
+
+        public static async Task<BlePeripheralViewModel> Connect(BluetoothService service, DataloggerFileAdapter adapter, int index = 0)
+        {
+            return await service.OpenConnection(new BlePeripheralViewModel(adapter.Loggers[index]));
+        }
+
+        public static async Task Within(Task task)
+        {
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+        }
+
+        private class Services : IPlatformServices
+        {
+            public bool IsInvokeRequired => false;
+            public string RuntimePlatform => Platform;
+            public OSAppTheme RequestedTheme => OSAppTheme.Light;
+            public void BeginInvokeOnMainThread(Action action) => action();
+            public Ticker CreateTicker() => null;
+            public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+            public string GetHash(string input) => input;
+            public string GetMD5Hash(string input) => input;
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
+            public Color GetNamedColor(string name) => Color.Default;
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
+            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(null);
+            public IIsolatedStorageFile GetUserStoreForApplication() => null;
+            public void OpenUriAction(Uri uri) { }
+            public void StartTimer(TimeSpan interval, Func<bool> callback) { }
+            public void QuitApplication() { }
+        }
+    }
+}
