@@ -39,10 +39,13 @@ ch2 = 2 8
 
         public static string Platform { get; set; } = "Test";
 
+        private static bool initialized;
+
         public static DataloggerFileAdapter Adapter(string text)
         {
-            if (!(Device.PlatformServices is Services))
+            if (!initialized)
                 Device.PlatformServices = new Services();
+            initialized = true;
             Platform = "Test";
             return DataloggerFileAdapter.Parse(text);
         }

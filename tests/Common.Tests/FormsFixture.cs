@@ -19,12 +19,15 @@ namespace Common.Tests
         /// <summary>
         /// Sets the platform once and gives a fresh Application as Application.Current.
         /// </summary>
+        private static bool initialized;
+
         public static Application NewApplication()
         {
             lock (Gate)
             {
-                if (!(Device.PlatformServices is TestPlatformServices))
+                if (!initialized)
                 {
+                    initialized = true;
                     Device.PlatformServices = new TestPlatformServices();
                     DependencyService.Register<ISystemResourcesProvider, TestResources>();
                 }
