@@ -35,7 +35,7 @@ namespace Common.DeviceCloud.APIClient
 
             // Relative routes declared on IDataAPI resolve against this base address.
             _client = new HttpClient( handler ) { BaseAddress = new Uri(uri) };
-            Api = RestService.For<IDataAPI>(_client, new RefitSettings());
+            Api = RestService.For<IDataAPI>(_client, new RefitSettings(new NewtonsoftJsonContentSerializer()));
         }        
 
         /// <summary>
