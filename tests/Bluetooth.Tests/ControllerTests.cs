@@ -61,7 +61,7 @@ namespace Bluetooth.Tests
             Assert.Equal("21.5°C", controller.Temperature);
         }
 
-        [Fact(Skip = "save frame not yet matched by the stand-in")]
+        [Fact]
         public async Task SavedConfigurationIsReadBack()
         {
             var controller = await Controller();
@@ -83,7 +83,7 @@ namespace Bluetooth.Tests
             Assert.Equal((1, 2, "9.5"), (config.DelayedDays, config.DelayedHours, config.CH2High.Value));
         }
 
-        [Theory(Skip = "save frame not yet matched by the stand-in")]
+        [Theory]
         [InlineData(StartMode.ImmediateStart, StopMode.NeverStop, MemoryMode.WrapWhenMemoryFull, 0b00011000)]
         [InlineData(StartMode.PushButtonStart, StopMode.PushButtonStop, MemoryMode.StopWhenMemoryFull, 0b00111101)]
         [InlineData(StartMode.DelayedTimeStart, StopMode.NeverStop, MemoryMode.StopWhenMemoryFull, 0b00011110)]

@@ -1,6 +1,6 @@
 namespace DeviceCloud.Domain
 {
-    public enum UnitOfMeasure { Celsius, Fahrenheit }
+    public enum UnitOfMeasure { Fahrenheit, Celsius }
 
     public enum PressureUnitOfMeasure { Millibars, InchesMercury, MillimetersMercury }
 
