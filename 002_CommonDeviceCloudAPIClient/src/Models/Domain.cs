@@ -15,7 +15,8 @@ namespace DeviceCloud.Domain
         LowBattery, LostConnectivity, ConnectivityRestored, DeviceChecked, SettingsChange, LoggingStarted,
         PowerInterrupted, AuxInputOpen, AuxInputClosed, DispenseOn, DispenseOff, PumpError, PumpHeadOpen,
         PumpOffline, ImmediateStart, PushStart, Stop, Date,
-        ChanNormalStart, ChanLowStart, ChanHighStart, ChanLowLow, ChanLowHigh, ChanHighLow, ChanHighHigh,
-        ChanLowCleared, ChanChanHighCleared
+        ChanNormalStart, ChanLowStart, ChanHighStart, ChanLowHigh, ChanHighLow,
+        // A logger's alarm and cleared events are the alarm processor's AL_* states.
+        ChanLowLow = AL_MIN, ChanHighHigh = AL_MAX, ChanLowCleared = AL_MIN_NORM, ChanChanHighCleared = AL_MAX_NORM
     }
 }
