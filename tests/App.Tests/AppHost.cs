@@ -9,6 +9,7 @@ using nexus.protocols.ble;
 using TorbeRen;
 using TorbeRen.Interfaces;
 using TorbeRen.Orientation;
+using Tests.Shared;
 using Xamarin.Forms;
 using Xunit;
 
@@ -18,23 +19,7 @@ namespace App.Tests
 {
     public class AppHost
     {
-        public const string Logger = @"
-[logger]
-name = CC6537-123456
-address = C4:7C:8D:6A:21:F0
-serial = 123456
-product = 2
-battery = 87
-temperature = 21.5
-humidity = 45.2
-start = immediate
-stop = never
-memory = wrap
-unit = C
-alarm = on
-interval = 0 15
-ch1 = 30 60
-ch2 = 2 8
+        public const string Logger = SampleLoggers.Logger + @"
 reading = 2026-12-20 08:00 44.8 4.9
 reading = 2026-12-20 08:15 25.0 5.6
 reading = 2026-12-20 08:30 46.0 8.6

@@ -10,6 +10,7 @@ using Common.Bluetooth.Xamarin.ViewModels;
 using nexus.protocols.ble;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Tests.Shared;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,24 +19,7 @@ namespace Bluetooth.Tests
 {
     public static class BleHost
     {
-        public const string Logger = @"
-[logger]
-name = CC6537-123456
-address = C4:7C:8D:6A:21:F0
-serial = 123456
-product = 2
-battery = 87
-temperature = 21.5
-humidity = 45.2
-start = immediate
-stop = never
-memory = wrap
-unit = C
-alarm = on
-interval = 0 15
-ch1 = 30 60
-ch2 = 2 8
-";
+        public const string Logger = SampleLoggers.Logger;
 
         public static string Platform { get; set; } = "Test";
 
