@@ -47,7 +47,7 @@ namespace Libraries.Example
 
                 session.Run(() =>
                 {
-                    var vm = new UsersPageViewModel(async () => dataService.Logout(), auth, dataService, userService, UserDialogs.Instance);
+                    var vm = new UsersPageViewModel(async () => { dataService.Logout(); Console.WriteLine("The signed-in user was deleted; signed out."); }, auth, dataService, userService, UserDialogs.Instance);
                     session.App.MainPage = new NavigationPage(new UsersPage(vm, auth));
                     return 0;
                 });

@@ -18,6 +18,8 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Net.Http.Headers;
 using Microsoft.Extensions.Logging;
 using static CloudServer.CloudStore;
 
@@ -143,29 +145,35 @@ namespace CloudServer
                     deviceState = state;
                 if (latest != null && Time(latest, "timestamp") > last)
                     last = Time(latest, "timestamp");
-                channels.Add(new JsonObject
+                // A channel or device without readings leaves its timestamp out (the wire model's
+                // DateTime takes no null).
+                var channel = new JsonObject
                 {
                     ["name"] = Str(setting, "channelName"),
                     ["reading"] = value?.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    ["timestamp"] = latest?["timestamp"]?.DeepClone(),
                     ["alarmState"] = state,
                     ["dataType"] = Str(setting, "dataType"),
                     ["unitLabel"] = Str(setting, "unitLabel")
-                });
+                };
+                if (latest != null)
+                    channel["timestamp"] = latest["timestamp"].DeepClone();
+                channels.Add(channel);
             }
-            return new JsonObject
+            var summary = new JsonObject
             {
                 ["id"] = Long(device, "id"),
                 ["serialNumber"] = serial,
                 ["deviceName"] = Str(device, "name"),
                 ["channels"] = channels,
-                ["wifiStrength"] = device["wifiStrength"]?.DeepClone(),
-                ["battery"] = device["battery"]?.DeepClone(),
+                ["wifiStrength"] = Num(device, "wifiStrength") ?? 0,
+                ["battery"] = Num(device, "battery") ?? 0,
                 ["locationName"] = Str(Location(device, Long(device, "locationId")), "name"),
                 ["locationId"] = Long(device, "locationId"),
-                ["lastTimestamp"] = last == DateTime.MinValue ? null : last,
                 ["deviceAlarmState"] = deviceState
             };
+            if (last != DateTime.MinValue)
+                summary["lastTimestamp"] = last;
+            return summary;
         }
 
         JsonObject DeviceView(JsonObject device)
@@ -348,9 +356,11 @@ namespace CloudServer
                 var body = await Body(request);
                 return Authed(request, user =>
                 {
-                    var userName = Str(body, "userName");
+                    // The users form sends no user name; the email is the sign-in name then.
+                    var userName = string.IsNullOrWhiteSpace(Str(body, "userName")) ? Str(body, "email") : Str(body, "userName");
+                    body["userName"] = userName;
                     if (!Bool(user, "isAdmin"))
-                        return Results.Forbid();
+                        return Results.StatusCode(403);
                     if (string.IsNullOrWhiteSpace(userName) || _store.Credentials.ContainsKey(userName))
                         return Results.Conflict();
                     body["id"] = _store.NextId();
@@ -372,7 +382,7 @@ namespace CloudServer
                     if (found == null)
                         return Results.NotFound();
                     if (!Bool(user, "isAdmin") && found != user)
-                        return Results.Forbid();
+                        return Results.StatusCode(403);
                     if (!string.IsNullOrEmpty(Str(body, "password")))
                         _store.Credentials[Str(found, "userName")] = new Credential { Password = Str(body, "password") };
                     Merge(found, body, "id", "accountId", "userName", "password", "confirmPassword", "account");
@@ -385,7 +395,7 @@ namespace CloudServer
                 if (found == null)
                     return Results.NotFound();
                 if (!Bool(user, "isAdmin") && found != user)
-                    return Results.Forbid();
+                    return Results.StatusCode(403);
                 _store.Users.Remove(found);
                 _store.Credentials.Remove(Str(found, "userName"));
                 return Results.Ok();
@@ -496,26 +506,14 @@ namespace CloudServer
             app.MapGet("/api/DeviceSettings/{serialNumber}", (HttpRequest request, string serialNumber) => Authed(request, user =>
                 Device(user, serialNumber) == null ? Results.NotFound() : List(Mine(_store.Settings, user).Where(s => Str(s, "serialNumber") == serialNumber))));
             app.MapGet("/api/Devices/{serialNumber}/Summary", (HttpRequest request, string serialNumber) => Authed(request, user =>
-            {
-                var device = Device(user, serialNumber);
-                if (device == null)
-                    return Results.NotFound();
-                return List(_store.Settings.OfType<JsonObject>().Where(s => Str(s, "serialNumber") == serialNumber).Select(s =>
+                Device(user, serialNumber) == null ? Results.NotFound() : List(_store.Settings.OfType<JsonObject>().Where(s => Str(s, "serialNumber") == serialNumber).OrderBy(s => Long(s, "channel")).Select(s =>
                 {
-                    var values = Readings(serialNumber, Str(s, "channel")).Select(r => Num(r, "data") ?? 0).ToList();
-                    return new JsonObject
-                    {
-                        ["channel"] = Long(s, "channel"),
-                        ["channelName"] = Str(s, "channelName"),
-                        ["dataType"] = Str(s, "dataType"),
-                        ["unitLabel"] = Str(s, "unitLabel"),
-                        ["min"] = values.Count == 0 ? null : values.Min(),
-                        ["max"] = values.Count == 0 ? null : values.Max(),
-                        ["average"] = values.Count == 0 ? null : Math.Round(values.Average(), 2),
-                        ["alarmCount"] = Mine(_store.Alarms, user).Count(a => Str(a, "serialNumber") == serialNumber && Str(a, "channel") == Str(s, "channel"))
-                    };
-                }));
-            }));
+                    var latest = Readings(serialNumber, Str(s, "channel")).OrderBy(r => Time(r, "timestamp")).LastOrDefault();
+                    var detail = new JsonObject { ["channel"] = Str(s, "channel"), ["reading"] = Num(latest, "data")?.ToString(System.Globalization.CultureInfo.InvariantCulture) };
+                    if (latest != null)
+                        detail["timestamp"] = latest["timestamp"].DeepClone();
+                    return detail;
+                }))));
 
             // Device data history.
             app.MapGet("/api/DeviceData/{serialNumber}/{channel}/History/{hours:int}", (HttpRequest request, string serialNumber, string channel, int hours) => Window(request, serialNumber, channel, TimeSpan.FromHours(hours), false));
@@ -604,15 +602,21 @@ namespace CloudServer
             // Trips.
             app.MapPost("/api/Trips", async (HttpRequest request) =>
             {
+                // The file parts carry their name as the disposition type rather than
+                // "form-data", which the form reader skips, so the sections are read here.
                 if (!request.HasFormContentType)
                     return Results.BadRequest();
-                var form = await request.ReadFormAsync();
+                var form = new Dictionary<string, string>();
                 var files = new Dictionary<string, JsonNode>();
-                foreach (var file in form.Files)
+                var reader = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.Body);
+                for (var section = await reader.ReadNextSectionAsync(); section != null; section = await reader.ReadNextSectionAsync())
                 {
-                    using var reader = new StreamReader(file.OpenReadStream());
-                    var json = Encoding.UTF8.GetString(Convert.FromBase64String(await reader.ReadToEndAsync()));
-                    files[Path.GetFileNameWithoutExtension(file.FileName)] = Camel(JsonNode.Parse(json));
+                    var disposition = ContentDispositionHeaderValue.Parse(section.ContentDisposition);
+                    var text = await new StreamReader(section.Body).ReadToEndAsync();
+                    if (disposition.FileName.HasValue)
+                        files[Path.GetFileNameWithoutExtension(HeaderUtilities.RemoveQuotes(disposition.FileName).Value)] = Camel(JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(text))));
+                    else
+                        form[HeaderUtilities.RemoveQuotes(disposition.Name).Value] = text;
                 }
                 return Authed(request, user =>
                 {
@@ -667,25 +671,15 @@ namespace CloudServer
                 var trip = Trip(user, id);
                 if (trip == null)
                     return Results.NotFound();
-                var data = ((JsonArray)trip["tripUploadData"]).OfType<JsonObject>().ToList();
-                var channels = new JsonArray(data.GroupBy(r => Str(r, "channel")).Select(g => (JsonNode)new JsonObject
-                {
-                    ["channel"] = g.Key,
-                    ["min"] = g.Min(r => Num(r, "data")),
-                    ["max"] = g.Max(r => Num(r, "data")),
-                    ["average"] = Math.Round(g.Average(r => Num(r, "data") ?? 0), 2),
-                    ["readings"] = g.Count()
-                }).ToArray());
                 return Json(new JsonObject
                 {
-                    ["tripId"] = id,
+                    ["id"] = id,
                     ["name"] = Str(trip, "name"),
                     ["serialNumber"] = Str(trip, "serialNumber"),
                     ["startTime"] = trip["startTime"]?.DeepClone(),
                     ["endTime"] = trip["endTime"]?.DeepClone(),
-                    ["readingCount"] = data.Count,
-                    ["alarmCount"] = ((JsonArray)trip["tripUploadEvents"]).Count,
-                    ["channels"] = channels
+                    ["dataPointCount"] = ((JsonArray)trip["tripUploadData"]).Count,
+                    ["alarmEventCount"] = ((JsonArray)trip["tripUploadEvents"]).Count
                 });
             }));
             app.MapPost("/api/Trips/Delete", async (HttpRequest request) =>
