@@ -126,6 +126,23 @@ namespace CloudServer
         IEnumerable<JsonObject> Readings(string serial, string channel) =>
             _store.Readings.OfType<JsonObject>().Where(r => Str(r, "serialNumber") == serial && (string.IsNullOrEmpty(channel) || Str(r, "channel") == channel));
 
+        IEnumerable<JsonObject> ChannelSettings(string serial) =>
+            _store.Settings.OfType<JsonObject>().Where(s => Str(s, "serialNumber") == serial).OrderBy(s => Long(s, "channel"));
+
+        JsonObject LatestReading(string serial, string channel) => Readings(serial, channel).OrderBy(r => Time(r, "timestamp")).LastOrDefault();
+
+        /// <summary>
+        /// Puts the reading's value as text on the target and its timestamp when there is one; a
+        /// channel without readings leaves the timestamp out (the wire models' DateTime takes no null).
+        /// </summary>
+        static JsonObject WithReading(JsonObject target, JsonObject reading)
+        {
+            target["reading"] = Num(reading, "data")?.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (reading != null)
+                target["timestamp"] = reading["timestamp"].DeepClone();
+            return target;
+        }
+
         /// <summary>
         /// A channel is in alarm when its latest reading is above its setting's Max or below its
         /// Min; the device takes the first channel alarm, or lost connectivity when flagged.
@@ -136,28 +153,22 @@ namespace CloudServer
             var channels = new JsonArray();
             var deviceState = Bool(device, "hasLostConnectivity") ? "LostConnectivity" : "NoAlarm";
             var last = DateTime.MinValue;
-            foreach (var setting in _store.Settings.OfType<JsonObject>().Where(s => Str(s, "serialNumber") == serial).OrderBy(s => Long(s, "channel")))
+            foreach (var setting in ChannelSettings(serial))
             {
-                var latest = Readings(serial, Str(setting, "channel")).OrderBy(r => Time(r, "timestamp")).LastOrDefault();
+                var latest = LatestReading(serial, Str(setting, "channel"));
                 var value = Num(latest, "data");
                 var state = value > Num(setting, "max") ? "MaxAlarmOut" : value < Num(setting, "min") ? "MinAlarmOut" : "NoAlarm";
                 if (state != "NoAlarm" && deviceState == "NoAlarm")
                     deviceState = state;
                 if (latest != null && Time(latest, "timestamp") > last)
                     last = Time(latest, "timestamp");
-                // A channel or device without readings leaves its timestamp out (the wire model's
-                // DateTime takes no null).
-                var channel = new JsonObject
+                channels.Add(WithReading(new JsonObject
                 {
                     ["name"] = Str(setting, "channelName"),
-                    ["reading"] = value?.ToString(System.Globalization.CultureInfo.InvariantCulture),
                     ["alarmState"] = state,
                     ["dataType"] = Str(setting, "dataType"),
                     ["unitLabel"] = Str(setting, "unitLabel")
-                };
-                if (latest != null)
-                    channel["timestamp"] = latest["timestamp"].DeepClone();
-                channels.Add(channel);
+                }, latest));
             }
             var summary = new JsonObject
             {
@@ -171,6 +182,7 @@ namespace CloudServer
                 ["locationId"] = Long(device, "locationId"),
                 ["deviceAlarmState"] = deviceState
             };
+            // A device without readings leaves lastTimestamp out, as its channels do.
             if (last != DateTime.MinValue)
                 summary["lastTimestamp"] = last;
             return summary;
@@ -506,14 +518,8 @@ namespace CloudServer
             app.MapGet("/api/DeviceSettings/{serialNumber}", (HttpRequest request, string serialNumber) => Authed(request, user =>
                 Device(user, serialNumber) == null ? Results.NotFound() : List(Mine(_store.Settings, user).Where(s => Str(s, "serialNumber") == serialNumber))));
             app.MapGet("/api/Devices/{serialNumber}/Summary", (HttpRequest request, string serialNumber) => Authed(request, user =>
-                Device(user, serialNumber) == null ? Results.NotFound() : List(_store.Settings.OfType<JsonObject>().Where(s => Str(s, "serialNumber") == serialNumber).OrderBy(s => Long(s, "channel")).Select(s =>
-                {
-                    var latest = Readings(serialNumber, Str(s, "channel")).OrderBy(r => Time(r, "timestamp")).LastOrDefault();
-                    var detail = new JsonObject { ["channel"] = Str(s, "channel"), ["reading"] = Num(latest, "data")?.ToString(System.Globalization.CultureInfo.InvariantCulture) };
-                    if (latest != null)
-                        detail["timestamp"] = latest["timestamp"].DeepClone();
-                    return detail;
-                }))));
+                Device(user, serialNumber) == null ? Results.NotFound() : List(ChannelSettings(serialNumber)
+                    .Select(s => WithReading(new JsonObject { ["channel"] = Str(s, "channel") }, LatestReading(serialNumber, Str(s, "channel")))))));
 
             // Device data history.
             app.MapGet("/api/DeviceData/{serialNumber}/{channel}/History/{hours:int}", (HttpRequest request, string serialNumber, string channel, int hours) => Window(request, serialNumber, channel, TimeSpan.FromHours(hours), false));
