@@ -147,9 +147,9 @@ namespace App.Tests
 
     public class DownloadTests
     {
-        private static (AppHost, BluetoothTripUploadPageViewModel) Download()
+        private static (AppHost, BluetoothTripUploadPageViewModel) Download(string logger = AppHost.Logger)
         {
-            var app = new AppHost();
+            var app = new AppHost(logger);
             app.Menu("Download Trip");
             app.Connect();
             app.WaitForScreen("Trip Download Successful", 60);
@@ -178,7 +178,8 @@ namespace App.Tests
         [Fact]
         public void ReportSectionsFollowTheirSwitchesAndAlarmsAreSummedPerChannel()
         {
-            var (_, model) = Download();
+            // In °F, with one more reading after the 08:45 clear.
+            var (_, model) = Download(AppHost.Logger.Replace("unit = C", "unit = F") + "reading = 2026-12-20 09:00 46.1 6.0\n");
             var controller = model.CommunicationController;
             var generate = typeof(TripReportGenerator).GetMethod("GenerateReportData", BindingFlags.NonPublic | BindingFlags.Static);
             string Report(ReportOptions options) =>
@@ -191,6 +192,9 @@ namespace App.Tests
                 Assert.Contains(section, all);
                 Assert.DoesNotContain(section, none);
             }
+            // The high alarm's 8.6 °C is printed in °F, and its period ends at the 08:45 clear.
+            Assert.Matches(@"08:30 AM +47\.50F +Temperature", all.Substring(all.IndexOf("ALARM EVENTS")));
+            Assert.Contains("Above Maximum (alarm event): 12/20/2026 08:30 AM 47.50F - 12/20/2026 08:45 AM 45.00F, 15 minutes", all);
             var single = Report(new ReportOptions());
             var doubled = Report(new ReportOptions { DoubleSpaceReport = true });
             Assert.True(doubled.Count(c => c == '\n') >= single.Count(c => c == '\n') + controller.Trip.TripUploadData.Count);

@@ -327,7 +327,7 @@ namespace TorbeRen.Services
                             sb.Append("\n");
                         }
 
-                        string alarmData = alarm.AlarmData;
+                        string alarmData = alarm.EventData;
                         // The unit comes from the first setting with the same data type. With no
                         // match it is empty and no conversion happens.
                         string alarmUoM = FindUnitOfMeasure(trip, alarm.DataType);
@@ -335,7 +335,7 @@ namespace TorbeRen.Services
                         // Adjust units if F
                         if (alarmUoM == "F")
                         {
-                            // AlarmData is taken to end in one unit character, which is cut off
+                            // EventData is taken to end in one unit character, which is cut off
                             // before parsing. So "25.0C" parses as 25.0 and is rewritten with two
                             // decimals and an F. Text that does not parse throws, and the report
                             // stops at the error block.

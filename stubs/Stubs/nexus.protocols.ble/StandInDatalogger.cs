@@ -119,7 +119,7 @@ namespace nexus.protocols.ble
         /// <summary>
         /// Readings newest first: each run of readings one logging interval apart starts with a
         /// timestamped packet (type 0), the older ones follow four to a packet without timestamp
-        /// (type 1); then one packet per alarm event (2), the run time packet (3) and the end (4).
+        /// (type 1); then one packet per alarm event (2), also newest first, the run time packet (3) and the end (4).
         /// </summary>
         public List<byte[]> TripPackets()
         {
@@ -145,7 +145,7 @@ namespace nexus.protocols.ble
             }
             Flush(packets, pending);
 
-            foreach (var alarm in AlarmEvents)
+            foreach (var alarm in AlarmEvents.OrderByDescending(a => a.Time))
                 packets.Add(new byte[] { 2, (byte)(alarm.Channel - 1), alarm.Code, (byte)(alarm.Value >> 8), (byte)alarm.Value }
                     .Concat(Timestamp(alarm.Time)).ToArray());
 

@@ -22,6 +22,11 @@ namespace Common.Xamarin.Device.Alarm
         public string UnitLabel { get; set; }
         public UiType UiType { get; set; }
 
+        /// <summary>
+        /// The reading followed by its unit, such as "-9.5F" or "45.2%".
+        /// </summary>
+        public string EventData => $"{AlarmData}{UnitLabel}";
+
         private AlarmState _alarmState;
         public AlarmState AlarmState
         {
