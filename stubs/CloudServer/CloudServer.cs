@@ -624,6 +624,10 @@ namespace CloudServer
                     else
                         form[HeaderUtilities.RemoveQuotes(disposition.Name).Value] = text;
                 }
+                // The client sends each event's state as alarmState; the events are served with eventType.
+                var events = files.GetValueOrDefault("TripUploadEvents") ?? new JsonArray();
+                foreach (var alarm in events.AsArray().OfType<JsonObject>())
+                    alarm["eventType"] = Long(alarm, "alarmState");
                 return Authed(request, user =>
                 {
                     var trip = new JsonObject
@@ -642,7 +646,7 @@ namespace CloudServer
                         ["isAlarmWrapped"] = false,
                         ["tripSettings"] = Camel(JsonNode.Parse(form["TripSettings"].ToString())),
                         ["tripUploadData"] = files.GetValueOrDefault("TripUploadData") ?? new JsonArray(),
-                        ["tripUploadEvents"] = files.GetValueOrDefault("TripUploadEvents") ?? new JsonArray()
+                        ["tripUploadEvents"] = events
                     };
                     _store.Trips.Add(trip);
                     return Results.Created("/api/Trips/" + Str(trip, "id"), null);

@@ -319,14 +319,15 @@ namespace Common.Tests
                     new DeviceDataVm { SerialNumber = "CC100005", Channel = "1", Data = 4.5, Timestamp = start },
                     new DeviceDataVm { SerialNumber = "CC100005", Channel = "2", Data = 60, Timestamp = start }
                 },
-                TripUploadEvents = new ObservableCollection<DeviceAlarmViewModel> { new DeviceAlarmViewModel { SerialNumber = "CC100005", Channel = "1", AlarmData = "9.0", Timestamp = start } }
+                TripUploadEvents = new ObservableCollection<DeviceAlarmViewModel> { new DeviceAlarmViewModel { SerialNumber = "CC100005", Channel = "1", AlarmState = AlarmState.MaxAlarmIn, AlarmData = "9.0", Timestamp = start } }
             });
 
             Assert.Equal(new[] { "Harbor run", "Night run" }, (await _data.GetAllTrips()).Select(t => t.Name));
             var trip = (await _data.GetAllTripsLite()).Single(t => t.Name == "Night run");
             Assert.Equal("Channel 1", trip.Settings.Single().AdjustedChannelName);
             Assert.Equal(new[] { 4.5 }, (await _data.GetTripCurveData(trip.Id, "1")).Select(r => r.Data));
-            Assert.Equal("9.0", (await _data.GetTripEventHistory(trip.TripUploadEventsUrl)).Single().AlarmData);
+            var uploaded = (await _data.GetTripEventHistory(trip.TripUploadEventsUrl)).Single();
+            Assert.Equal((AlarmState.MaxAlarmIn, "9.0"), (uploaded.AlarmState, uploaded.AlarmData));
             var summary = await _data.GetTripSummary(trip.Id);
             Assert.Equal(2, summary.DataPointCount);
             Assert.Equal(1, summary.AlarmEventCount);
