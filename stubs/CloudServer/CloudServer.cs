@@ -104,13 +104,13 @@ namespace CloudServer
         JsonObject Location(JsonObject user, long id) => Mine(_store.Locations, user).FirstOrDefault(l => Long(l, "id") == id);
 
         /// <summary>
-        /// An admin has every location of the account; any other user those listed on the user.
-        /// Transport locations come only when asked for.
+        /// An admin has every location of the account; any other user, or the user's own record
+        /// (assignedOnly), those listed on the user. Transport locations come only when asked for.
         /// </summary>
-        IEnumerable<JsonObject> UserLocations(JsonObject user, bool withTransport = false)
+        IEnumerable<JsonObject> UserLocations(JsonObject user, bool withTransport = false, bool assignedOnly = false)
         {
             var ids = (user["userLocations"] as JsonArray ?? new JsonArray()).Select(l => Long(l, "id")).ToList();
-            return Mine(_store.Locations, user).Where(l => (Bool(user, "isAdmin") || ids.Contains(Long(l, "id"))) && (withTransport || !Bool(l, "isTransport")));
+            return Mine(_store.Locations, user).Where(l => (Bool(user, "isAdmin") && !assignedOnly || ids.Contains(Long(l, "id"))) && (withTransport || !Bool(l, "isTransport")));
         }
 
         // ---------- views of stored records ----------
@@ -119,7 +119,7 @@ namespace CloudServer
         {
             var view = (JsonObject)user.DeepClone();
             view["account"] = Account(Long(user, "accountId"))?.DeepClone();
-            view["userLocations"] = new JsonArray(UserLocations(user).Select(l => l.DeepClone()).ToArray());
+            view["userLocations"] = new JsonArray(UserLocations(user, assignedOnly: true).Select(l => l.DeepClone()).ToArray());
             return view;
         }
 

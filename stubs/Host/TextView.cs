@@ -1,8 +1,10 @@
 /*
  * Stand-in for the phone's screen: a text view of the page on screen and the user's touches. It
  * walks the visual tree of the current page and lists its title, toolbar items, labels, fields,
- * switches, buttons, tappable views and list rows, numbering what can be touched. Touching a
- * number taps it (or toggles a switch); a number followed by text types the text into a field.
+ * search bars, pickers, switches, check boxes, radio buttons, buttons, tappable views and list
+ * rows, numbering what can be touched. Touching a number taps it (toggles a switch or check box,
+ * checks a radio button); a number followed by text types the text into a field or chooses the
+ * first picker item that contains it.
  * The console loop reads these commands from a TextReader; tests call Screen, Tap and Type.
  */
 using System;
@@ -95,7 +97,7 @@ namespace Host
         /// </summary>
         public void RunConsole(TextReader input, TextWriter output)
         {
-            output.WriteLine("Commands: N (tap item N), N text (type into field N), menu, back, answer BUTTON, quit. Empty line: refresh.");
+            output.WriteLine("Commands: N (tap item N), N text (type into field N or choose it in picker N), menu, back, answer BUTTON, quit. Empty line: refresh.");
             while (true)
             {
                 Settle();
@@ -234,6 +236,26 @@ namespace Host
                 case Switch toggle:
                     Add(items, sb, depth, "Switch", LastLabel(sb), () => toggle.IsToggled = !toggle.IsToggled, null, toggle.IsToggled ? "on" : "off");
                     return;
+                case SearchBar search:
+                    Add(items, sb, depth, "Field", search.Placeholder, null, t => search.Text = t, "= \"" + search.Text + "\"");
+                    return;
+                case Picker picker:
+                    // Items holds each item's display text (ItemDisplayBinding, else ToString()).
+                    Add(items, sb, depth, "Picker", picker.Title, null, t =>
+                    {
+                        var index = picker.Items.ToList().FindIndex(i => i != null && i.IndexOf(t, StringComparison.OrdinalIgnoreCase) >= 0);
+                        if (index < 0) throw new ArgumentException("No item contains \"" + t + "\".");
+                        picker.SelectedIndex = index;
+                    }, "= \"" + (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "") + "\"");
+                    return;
+                case CheckBox box:
+                    // A box that takes no touches is shown by the tappable row that holds it.
+                    if (!box.InputTransparent)
+                        Add(items, sb, depth, "CheckBox", (box.Parent as Layout<View>)?.Children.OfType<Label>().FirstOrDefault()?.Text, () => box.IsChecked = !box.IsChecked, null, Checked(box.IsChecked));
+                    return;
+                case RadioButton radio:
+                    Add(items, sb, depth, "Radio", radio.Content?.ToString(), () => radio.IsChecked = true, null, Checked(radio.IsChecked));
+                    return;
                 case ListView list:
                     WalkList(list, depth, items, sb);
                     return;
@@ -241,7 +263,8 @@ namespace Host
                     var inner = new StringBuilder();
                     foreach (var child in ((IElementController)view).LogicalChildren) Walk(child, 0, new List<Item>(), inner);
                     var checkedProperty = view.GetType().GetProperty("IsChecked");
-                    var state = checkedProperty == null ? disabled : (Equals(checkedProperty.GetValue(view), true) ? "(x)" : "( )");
+                    var heldBox = ((IElementController)view).LogicalChildren.OfType<CheckBox>().FirstOrDefault();
+                    var state = checkedProperty != null ? Checked(Equals(checkedProperty.GetValue(view), true)) : heldBox != null ? Checked(heldBox.IsChecked) : disabled;
                     Add(items, sb, depth, "Tap", inner.ToString().Trim().Replace(Environment.NewLine, " "), disabled != null ? (Action)null : () =>
                     {
                         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
@@ -275,6 +298,8 @@ namespace Host
                 Add(items, sb, depth, "Row", inner.ToString().Trim().Replace(Environment.NewLine, " / "), () => list.NotifyRowTapped(rowIndex, cell), null, selected);
             }
         }
+
+        private static string Checked(bool isChecked) => isChecked ? "(x)" : "( )";
 
         private static string LastLabel(StringBuilder sb)
         {

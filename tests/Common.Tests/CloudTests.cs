@@ -187,9 +187,15 @@ namespace Common.Tests
             user.Email = "dee@harborfoods.example";
             user.Password = user.ConfirmPassword = "Dee#2024";
             form.PhoneNumber = "5550123456";
+            form.IsAdmin = true;
+            (form.CelsiusSelected, form.FahrenheitSelected) = (false, true);
+            form.LocationSelected.Execute(form.LocationItems.Single(l => l.Name == "Warehouse"));
             form.EditSaveCommand.Execute(null);
             await Until(() => RefreshHelpers.NeedToRefreshUsersList);
             var added = (await _users.GetAllUsers()).Single(u => u.FirstName == "Dee");
+            Assert.True(added.IsAdmin);
+            Assert.Contains(added.UserPreferences, p => p.UnitName == "Fahrenheit");
+            Assert.Equal("Warehouse", added.UserLocations.Single().Name);
 
             form = await OpenForm(added);
             form.SelectedUser.LastName = "Moore";
