@@ -227,17 +227,12 @@ namespace Host
                         ((IButtonController)button).SendClicked();
                     }, null, disabled);
                     return;
-                case Entry entry:
-                    Add(items, sb, depth, "Field", entry.Placeholder, null, t => entry.Text = t, "= \"" + entry.Text + "\"");
-                    return;
-                case Editor editor:
-                    Add(items, sb, depth, "Field", editor.Placeholder, null, t => editor.Text = t, "= \"" + editor.Text + "\"");
+                case InputView field:
+                    // Entry, Editor and SearchBar.
+                    Add(items, sb, depth, "Field", field.Placeholder, null, t => field.Text = t, "= \"" + field.Text + "\"");
                     return;
                 case Switch toggle:
                     Add(items, sb, depth, "Switch", LastLabel(sb), () => toggle.IsToggled = !toggle.IsToggled, null, toggle.IsToggled ? "on" : "off");
-                    return;
-                case SearchBar search:
-                    Add(items, sb, depth, "Field", search.Placeholder, null, t => search.Text = t, "= \"" + search.Text + "\"");
                     return;
                 case Picker picker:
                     // Items holds each item's display text (ItemDisplayBinding, else ToString()).
