@@ -369,7 +369,9 @@ namespace CloudServer
                 return Authed(request, user =>
                 {
                     // The users form sends no user name; the email is the sign-in name then.
-                    var userName = string.IsNullOrWhiteSpace(Str(body, "userName")) ? Str(body, "email") : Str(body, "userName");
+                    var userName = Str(body, "userName");
+                    if (string.IsNullOrWhiteSpace(userName))
+                        userName = Str(body, "email");
                     body["userName"] = userName;
                     if (!Bool(user, "isAdmin"))
                         return Results.StatusCode(403);
