@@ -194,7 +194,8 @@ namespace App.Tests
             }
             // The high alarm's 8.6 °C is printed in °F, and its period ends at the 08:45 clear.
             Assert.Matches(@"08:30 AM +47\.50F +Temperature", all.Substring(all.IndexOf("ALARM EVENTS")));
-            Assert.Contains("Above Maximum (alarm event): 12/20/2026 08:30 AM 47.50F - 12/20/2026 08:45 AM 45.00F, 15 minutes", all);
+            Assert.Contains("\nAbove Maximum (alarm event): 12/20/2026 08:30 AM 47.50F\n - 12/20/2026 08:45 AM 45.00F, 15 minutes\n", all);
+            Assert.All(all.Split('\n'), line => Assert.True(line.TrimEnd().Length <= 82, line));
             var single = Report(new ReportOptions());
             var doubled = Report(new ReportOptions { DoubleSpaceReport = true });
             Assert.True(doubled.Count(c => c == '\n') >= single.Count(c => c == '\n') + controller.Trip.TripUploadData.Count);

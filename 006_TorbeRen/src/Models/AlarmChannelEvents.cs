@@ -84,7 +84,11 @@ namespace TorbeRen.Models
             }
         }
 
-        /// <summary>The short description followed by one line per period, in time order.</summary>
+        /// <summary>
+        /// The short description followed by two lines per period, in time order: its kind, source,
+        /// start and start reading, then its end, end reading and duration, so that each line fits
+        /// the page.
+        /// </summary>
         public string AlarmLongDescription
         {
             get
@@ -94,7 +98,7 @@ namespace TorbeRen.Models
                 {
                     var kind = m.ConditionType == AlarmConditionType.ExceededMaximumValue ? AlarmSummaryText.ExceededMaximum : AlarmSummaryText.ExceededMinimum;
                     var source = m.ConditionSource == AlarmMeasurementSource.FromEvent ? AlarmSummaryText.FromEvent : AlarmSummaryText.OutsideOfEvent;
-                    sb.Append($"{kind} ({source}): {m.ConditionStarted:MM/dd/yyyy hh:mm tt} {Shown(m.ConditionStartedValue)}");
+                    sb.Append($"{kind} ({source}): {m.ConditionStarted:MM/dd/yyyy hh:mm tt} {Shown(m.ConditionStartedValue)}\n");
                     sb.Append($" - {m.ConditionEnded:MM/dd/yyyy hh:mm tt} {Shown(m.ConditionEndedValue)}, {FormattedTimespanDuration(m.Duration)}\n");
                 }
                 return sb.ToString();
