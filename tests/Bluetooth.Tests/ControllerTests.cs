@@ -45,6 +45,10 @@ namespace Bluetooth.Tests
             Assert.Equal("45.2%", controller.Humidity);
             Assert.Equal(2, controller.Channels);
             Assert.Equal("CC6537", controller.Specification.ModelNumber);
+
+            controller = await Controller(BleHost.Logger.Replace("temperature = 21.5", "temperature = -5.0"));
+            await ReadConfiguration(controller);
+            Assert.Equal("-5°C", controller.Temperature);
         }
 
         [Fact]
@@ -143,6 +147,25 @@ alarmtime2 = 1 0 30
             Assert.Equal(("sensor2", "8.6"), (alarm.Channel, alarm.AlarmData));
             Assert.Equal((2, 30, 1), (controller.RunTimeAlarmTimePackets.RunTime.Hours, controller.RunTimeAlarmTimePackets.RunTime.Minutes, controller.RunTimeAlarmTimePackets.CH2AlarmTime.Days));
             Assert.Equal(7, controller.RunTimeAlarmTimePackets.DataPointsCount);
+        }
+
+        [Fact]
+        public async Task AFailedStartLetsTheNextStartDownload()
+        {
+            var controller = await Controller(BleHost.Logger + Trip);
+            var ended = new TaskCompletionSource<bool>();
+            controller.TripUploadEnded += () => ended.TrySetResult(true);
+            controller.PrepareTrip(User());
+            await controller.CommunicationService.CloseConnection();
+
+            await controller.StartTripDataDownload();
+            Assert.True(controller.HasTripUploadErrors);
+
+            await controller.CommunicationService.OpenConnection(controller.CurrentPeripheral);
+            controller.PrepareTrip(User());
+            await controller.StartTripDataDownload();
+            await BleHost.Within(ended.Task);
+            Assert.True(controller.HasSuccessfullyUploadedTrip);
         }
 
         [Fact]

@@ -110,7 +110,15 @@ inrange = no
             var adapter = BleHost.Adapter(BleHost.Logger + "connects = no\n");
             var service = new BluetoothService(adapter);
 
-            await Assert.ThrowsAnyAsync<System.Exception>(() => BleHost.Connect(service, adapter));
+            var failed = await Assert.ThrowsAnyAsync<System.Exception>(() => BleHost.Connect(service, adapter));
+            Assert.Contains("ConnectionFailed", failed.Message);
+
+            // Also after a connection to another logger, whose services are not listed instead.
+            adapter = BleHost.Adapter(BleHost.Logger + BleHost.Logger.Replace("123456", "654321").Replace("21:F0", "21:F2") + "connects = no\n");
+            service = new BluetoothService(adapter);
+            await BleHost.Connect(service, adapter);
+            failed = await Record.ExceptionAsync(() => BleHost.Connect(service, adapter, 1));
+            Assert.Contains("ConnectionFailed", failed?.Message);
         }
     }
 }

@@ -405,9 +405,9 @@ namespace Common.Bluetooth.Xamarin.Controllers
 					const int divisor = 10;
 					var tempLSB = InfoBytes[byteOffsetTempA];
 					var tempMSB = InfoBytes[byteOffsetTempB];
-					// Same hex joining with byte 2 high and byte 3 low, read as unsigned tenths of
-					// a degree Celsius: 0x00 and 0xFA give 250, i.e. 25°C.
-					var temperature = Convert.ToInt32(Convert.ToString(tempLSB, 16).PadLeft(2, '0') + Convert.ToString(tempMSB, 16).PadLeft(2, '0'), 16) / (float)divisor;
+					// Same hex joining with byte 2 high and byte 3 low, read as signed tenths of a
+					// degree Celsius: 0x00 and 0xFA give 250, i.e. 25°C; 0xFF and 0xCE give -5°C.
+					var temperature = Convert.ToInt16(Convert.ToString(tempLSB, 16).PadLeft(2, '0') + Convert.ToString(tempMSB, 16).PadLeft(2, '0'), 16) / (float)divisor;
 					// The unit follows the characteristic's UnitPreferenceValue, which
 					// UpdateConfiguration or AssembleStatusByte sets, not the StatusBits string
 					// directly.
@@ -918,11 +918,11 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			// Both subscriptions forward the service's error text through RaiseCommunicationError,
 			// which also sets HasTripUploadErrors, so a Bluetooth error during a download blocks
 			// the next start until PrepareTrip runs.
-			MessagingCenter.Subscribe<string, string>(BluetoothService.StandardSender, BluetoothService.ServiceError, (sender, args) =>
+			MessagingCenter.Subscribe<string, string>(this, BluetoothService.ServiceError, (sender, args) =>
 			{
 				RaiseCommunicationError("Error", args);
 			});
-			MessagingCenter.Subscribe<string, string>(BluetoothService.StandardSender, BluetoothService.BluetoothError, (sender, args) =>
+			MessagingCenter.Subscribe<string, string>(this, BluetoothService.BluetoothError, (sender, args) =>
 			{
 				RaiseCommunicationError("Bluetooth Error", args);
 			});
@@ -934,12 +934,11 @@ namespace Common.Bluetooth.Xamarin.Controllers
 		/// </summary>
 		public void UnsuscribeFromBluetoothNotifications()
 		{
-			// Unsubscribe matches on the subscriber object, here the shared
-			// BluetoothService.StandardSender, so it drops these two messages for that key even if
-			// another controller instance registered them.
+			// Unsubscribe matches on the subscriber object, this controller, so another controller
+			// instance keeps its own subscriptions.
 			ReadyToCommunicateViaBluetooth = false;
-			MessagingCenter.Unsubscribe<string, string>(BluetoothService.StandardSender, BluetoothService.ServiceError);
-			MessagingCenter.Unsubscribe<string, string>(BluetoothService.StandardSender, BluetoothService.BluetoothError);
+			MessagingCenter.Unsubscribe<string, string>(this, BluetoothService.ServiceError);
+			MessagingCenter.Unsubscribe<string, string>(this, BluetoothService.BluetoothError);
 		}
 
 		/// <summary>
@@ -1809,6 +1808,8 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			}
 			catch (Exception e)
 			{
+				// A failed start leaves no download running, so a later start is not skipped.
+				IsUploadingTripData = false;
 				RaiseCommunicationError("Error", "Unable to start data download.");
 			}
 		}

@@ -195,7 +195,8 @@ namespace Common.Bluetooth.Xamarin.Services
             var connection = await BleAdapter.ConnectToDevice(Peripheral.Model, TimeSpan.FromSeconds(CONNECTION_TIMEOUT_SECONDS),
                 progress => { Peripheral.Connection = progress.ToString(); });
             // Only a successful connection replaces GattServer and gets a state subscription that
-            // closes the connection when the device disconnects.
+            // closes the connection when the device disconnects; a failed one throws, so no earlier
+            // device's services are listed.
             if (connection.IsSuccessful())
             {
                 GattServer = connection.GattServer;
@@ -204,6 +205,10 @@ namespace Common.Bluetooth.Xamarin.Services
                     if (observer == ConnectionState.Disconnected)
                         await CloseConnection();
                 });
+            }
+            else
+            {
+                throw new Exception("Unable to connect to " + Peripheral.Name + " (" + connection.ConnectionResult + ")");
             }
 
             var services = (await GattServer.ListAllServices()).ToList();
