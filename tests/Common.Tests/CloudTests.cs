@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using BridaRa.Services;
@@ -21,6 +23,8 @@ using Common.Xamarin.User.Location;
 using Common.Xamarin.User.Preferences;
 using DeviceCloud.Domain;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Plugin.Messaging;
 using Refit;
 using Xamarin.Forms;
@@ -161,6 +165,28 @@ namespace Common.Tests
             await Until(() => list.AllUsers.Count == 1);
             Assert.Equal("ben@harborfoods.example", list.AllUsers[0].Email);
             Assert.False(list.AddButtonVisible);
+        }
+
+        [Fact]
+        public async Task UsersPageShowsTheApiErrorForAnHtmlErrorPage()
+        {
+            await SignIn();
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:0");
+            await using var gateway = builder.Build();
+            gateway.Run(context =>
+            {
+                context.Response.StatusCode = 502;
+                context.Response.ContentType = "text/html";
+                return context.Response.WriteAsync("<html><body>Bad Gateway</body></html>");
+            });
+            await gateway.StartAsync();
+            using var client = new DeviceCloudClient(gateway.Urls.First());
+
+            var list = new UsersPageViewModel(null, _auth, _data, new UserService(client.Api, _auth), UserDialogs.Instance);
+
+            await Until(() => !list.IsRefreshing);
+            Assert.Equal((CommonStringResources.ApiErrorMessage, CommonStringResources.ApiErrorTitle), (_dialogs.Alerts.Single().Message, _dialogs.Alerts.Single().Title));
         }
 
         private async Task<AddEditUserPageViewModel> OpenForm(UserViewModel user, Func<Task> onSelfDeleted = null)
@@ -315,6 +341,9 @@ namespace Common.Tests
         {
             await SignIn();
             var start = DateTime.Now.AddHours(-2);
+            // Sent from a phone whose dates read day first.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
             await _data.AddNewTrip(new TripViewModel
             {
                 Name = "Night run", SerialNumber = "CC100005", LoggingInterval = 5, DeviceModelId = 3, LocationId = 103,
@@ -327,9 +356,11 @@ namespace Common.Tests
                 },
                 TripUploadEvents = new ObservableCollection<DeviceAlarmViewModel> { new DeviceAlarmViewModel { SerialNumber = "CC100005", Channel = "1", AlarmState = AlarmState.MaxAlarmIn, AlarmData = "9.0", Timestamp = start } }
             });
+            CultureInfo.CurrentCulture = culture;
 
             Assert.Equal(new[] { "Harbor run", "Night run" }, (await _data.GetAllTrips()).Select(t => t.Name));
             var trip = (await _data.GetAllTripsLite()).Single(t => t.Name == "Night run");
+            Assert.Equal((start, start.AddHours(1)), (trip.StartDate, trip.EndDate));
             Assert.Equal("Channel 1", trip.Settings.Single().AdjustedChannelName);
             Assert.Equal(new[] { 4.5 }, (await _data.GetTripCurveData(trip.Id, "1")).Select(r => r.Data));
             var uploaded = (await _data.GetTripEventHistory(trip.TripUploadEventsUrl)).Single();
@@ -351,6 +382,10 @@ namespace Common.Tests
 
             _auth.Token.AccessToken = "bearer stale";
             Assert.Equal(HttpStatusCode.Unauthorized, await StatusOf(() => _data.GetAllLocations()));
+            // A rejected trip upload reaches the caller.
+            _auth.Token.Raw = "stale";
+            var rejected = await Assert.ThrowsAsync<HttpRequestException>(() => _data.AddNewTrip(new TripViewModel { Name = "Night run", SerialNumber = "CC100005" }));
+            Assert.Equal(HttpStatusCode.Unauthorized, rejected.StatusCode);
         }
 
         [Fact]

@@ -1,6 +1,8 @@
+using System.Collections.ObjectModel;
 using Common.Xamarin.Device;
 using Common.Xamarin.Device.Channel;
 using Common.Xamarin.Device.Setting;
+using Common.Xamarin.Device.Summary;
 using Common.Xamarin.User.Preferences;
 using Common.Xamarin.Utils;
 using DeviceCloud.Domain;
@@ -93,6 +95,17 @@ namespace Common.Tests
 
             Assert.Equal((32.0, 212.0, "°F"), (device.DeviceSettings[0].Min, device.DeviceSettings[0].Max, device.DeviceSettings[0].UnitLabel));
             Assert.Equal("%", device.DeviceSettings[1].UnitLabel);
+        }
+
+        [Fact]
+        public void ShallowCloneKeepsTheChannelNameAndBattery()
+        {
+            var device = new DeviceViewModel { DeviceSummary = new DeviceSummaryViewModel { Battery = 80, Channels = new ObservableCollection<ChannelStateViewModel>() } };
+            device.DeviceSettings.Add(new DeviceSettingViewModel { ChannelName = "probe" });
+
+            var copy = device.ShallowClone();
+
+            Assert.Equal((80.0, "probe"), (copy.DeviceSummary.Battery, copy.DeviceSettings[0].ChannelName));
         }
 
         [Fact]

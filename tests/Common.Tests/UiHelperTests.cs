@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -93,6 +94,18 @@ namespace Common.Tests
             Assert.Equal("0", builder.Transform("abc"));
             Assert.Equal("100", builder.Transform("150.4"));
             Assert.Equal("43", builder.Transform("42.5"));
+
+            // Each step reads the one before it in a culture with decimal commas.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("42,5", new StringTransformBuilder().IsNumber().RangeClamp(() => 0, () => 100).Transform("42,5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -33,12 +33,13 @@ namespace BridaRa.Helper
                     var firstSplit = email.IndexOf('@');
 
                     var leftSide = email.Substring(0, firstSplit);
+                    // The right side keeps the @, so its domain starts at index 1.
                     var rightSide = email.Substring(firstSplit);
 
                     if (leftSide.Length > 0 && rightSide.Length > 3 &&
                         rightSide.Contains(".") && 
                         rightSide[rightSide.Length -1] != '.' &&
-                        rightSide[0] != '.' )
+                        rightSide[1] != '.' )
                     {
                         // valid;
                     }

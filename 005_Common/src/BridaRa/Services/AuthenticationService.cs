@@ -106,9 +106,17 @@ namespace BridaRa.Services
                 // bare throw with its stack trace intact.
                 if (ex.HasContent)
                 {
-                    var apiError = JsonConvert.DeserializeObject<ApiError>(ex.Content);
+                    // A body that is no ApiError, such as an HTML page, leaves apiError null.
+                    ApiError apiError = null;
+                    try
+                    {
+                        apiError = JsonConvert.DeserializeObject<ApiError>(ex.Content);
+                    }
+                    catch (JsonException)
+                    {
+                    }
 
-                    if (apiError.Error == Helper.LoginErrorCodes.InvalidLogin)
+                    if (apiError?.Error == Helper.LoginErrorCodes.InvalidLogin)
                     {
                         InvalidLogin = true;
                         // The alert is not awaited, so false is returned while the dialog is still
@@ -116,7 +124,7 @@ namespace BridaRa.Services
                         _dialogService.AlertAsync(apiError.ErrorDescription, CommonStringResources.LoginErrorTitle);
                         return false;
                     }
-                    if (apiError.Error == Helper.LoginErrorCodes.PasswordExpired)
+                    if (apiError?.Error == Helper.LoginErrorCodes.PasswordExpired)
                     {
                         // Set before the prompt because RequestPasswordReset picks the
                         // expired-password title from this flag.

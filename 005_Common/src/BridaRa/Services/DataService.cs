@@ -492,13 +492,13 @@ namespace BridaRa.Services
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("bearer", _authSvc.Token.Raw);
                 formData.Add(new StringContent(trip.Name), "Name");
                 formData.Add(new StringContent(trip.SerialNumber), "SerialNumber");
-                // The flag, numbers and dates are sent as their default ToString() text, so their
-                // format follows those types' default formatting.
+                // The flag and numbers are sent as their default ToString() text; the dates go in
+                // the round-trip format, which reads the same in every culture.
                 formData.Add(new StringContent(trip.IsAlarmEnabled.ToString()), "IsAlarmEnabled");
                 formData.Add(new StringContent(trip.LoggingInterval.ToString()), "LoggingInterval");
                 formData.Add(new StringContent(trip.DeviceModelId.ToString()), "DeviceModelId");
-                formData.Add(new StringContent(trip.StartDate.ToString()), "StartTime");
-                formData.Add(new StringContent(trip.EndDate.ToString()), "EndTime");
+                formData.Add(new StringContent(trip.StartDate.ToString("o")), "StartTime");
+                formData.Add(new StringContent(trip.EndDate.ToString("o")), "EndTime");
                 formData.Add(new StringContent(trip.AccountId.ToString()), "AccountId");
                 formData.Add(new StringContent(trip.LocationId.ToString()), "LocationId");
                 // Settings travel as a JSON string inside an ordinary text field.
@@ -527,9 +527,8 @@ namespace BridaRa.Services
 
                 var url = _apiUrl + "/api/Trips";
 
-                // The response is discarded. HttpClient does not throw on an error status, so a
-                // rejected upload completes without any error reaching the caller.
-                await httpClient.PostAsync(url, formData);
+                // HttpClient does not throw on an error status, so a rejected upload is raised here.
+                (await httpClient.PostAsync(url, formData)).EnsureSuccessStatusCode();
             }
         }
 

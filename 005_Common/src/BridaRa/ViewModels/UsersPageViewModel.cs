@@ -199,13 +199,19 @@ namespace BridaRa.ViewModels
             {
                 var message = CommonStringResources.ApiErrorMessage;
                 // When the API returned a body, it is read as ApiError, and a non-blank
-                // description replaces the generic message.
+                // description replaces the generic message; a body that is no ApiError keeps it.
                 if (ex.HasContent)
                 {
-                    var error = JsonConvert.DeserializeObject<ApiError>(ex.Content);
-                    if (!string.IsNullOrWhiteSpace(error.ErrorDescription))
+                    try
                     {
-                        message = error.ErrorDescription;
+                        var error = JsonConvert.DeserializeObject<ApiError>(ex.Content);
+                        if (!string.IsNullOrWhiteSpace(error?.ErrorDescription))
+                        {
+                            message = error.ErrorDescription;
+                        }
+                    }
+                    catch (JsonException)
+                    {
                     }
                 }
 

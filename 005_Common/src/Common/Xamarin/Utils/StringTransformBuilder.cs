@@ -3,8 +3,8 @@
  * Transform(string) call, mainly to clean up numeric text. Each adding method appends one step and
  * returns the builder typed as TChildClass, so chained calls keep a subclass's own type. Each
  * numeric step parses the text again itself, turns text it cannot parse into 0, and writes its
- * result with the invariant culture. Bound and step functions are called each time the chain runs,
- * not when the step is added.
+ * result with the current culture, the one the next step parses with. Bound and step functions
+ * are called each time the chain runs, not when the step is added.
  */
 using System;
 using System.Collections.Generic;
@@ -54,14 +54,14 @@ namespace Common.Xamarin.Utils
         {
             return Transform(text =>
             {
-                // Parsing uses the current culture, while the output uses the invariant culture.
+                // Parsing and the output both use the current culture.
                 // Text that does not parse, including null, becomes "0".
                 if (!double.TryParse(text, out double num))
                 {
                     num = 0;
                 }
 
-                return num.ToString(CultureInfo.InvariantCulture);
+                return num.ToString(CultureInfo.CurrentCulture);
             });
         }
 
@@ -111,7 +111,7 @@ namespace Common.Xamarin.Utils
                     num = maxValue;
                 }
 
-                return num.ToString(CultureInfo.InvariantCulture);
+                return num.ToString(CultureInfo.CurrentCulture);
             });
         }
         
@@ -134,7 +134,7 @@ namespace Common.Xamarin.Utils
 
                 // AwayFromZero rounds halves outward: "2.5" gives "3" and "-2.5" gives "-3", where
                 // Math.Round's default would give 2 and -2.
-                return Math.Round(num, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture);
+                return Math.Round(num, MidpointRounding.AwayFromZero).ToString(CultureInfo.CurrentCulture);
             });
         }
 
@@ -165,7 +165,7 @@ namespace Common.Xamarin.Utils
                 // 60/25 = 2.4 rounds to 2 and gives 50, while 62.5/25 = 2.5 rounds to 3 and gives
                 // 75. The int cast limits the step count to the int range.
                 num = ((int)Math.Round(num / numToRoundTo, MidpointRounding.AwayFromZero)) * numToRoundTo;
-                return num.ToString(CultureInfo.InvariantCulture);
+                return num.ToString(CultureInfo.CurrentCulture);
             });
         }
 

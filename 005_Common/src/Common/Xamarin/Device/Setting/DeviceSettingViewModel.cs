@@ -76,6 +76,7 @@ namespace Common.Xamarin.Device.Setting
                 SerialNumber = SerialNumber,
                 AccountId = AccountId,
                 Channel = Channel,
+                ChannelName = ChannelName,
                 SentToDevice = SentToDevice,
                 DataType = DataType,
                 IsDeactivated = IsDeactivated,

@@ -117,6 +117,7 @@ namespace Common.Xamarin.Device.Summary
                 DeviceName = DeviceName,
                 UoM = UoM,
                 WifiStrength = WifiStrength,
+                Battery = Battery,
                 LocationName = LocationName,
                 LocationId = LocationId,
                 LastTimeStamp = LastTimeStamp,

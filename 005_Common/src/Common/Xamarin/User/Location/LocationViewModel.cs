@@ -61,15 +61,13 @@ namespace Common.Xamarin.User.Location
                 return null;
             }
 
-            // LocationUsers is given the Select query itself, without ToList, so users are
-            // converted only when the result is enumerated, and again on each enumeration. Devices
-            // is turned into a list right away. IsActive goes back as a plain value, so a location
+            // LocationUsers and Devices are turned into lists right away. IsActive goes back as a plain value, so a location
             // read with a null flag returns as false.
             var netModel = new LocationVm
             {
                 Id = viewModel.Id,
                 AccountId = viewModel.AccountId,
-                LocationUsers = viewModel.LocationUsers?.Select(user => user.ToNetModel()),
+                LocationUsers = viewModel.LocationUsers?.Select(user => user.ToNetModel()).ToList(),
                 Address1 = viewModel.Address1,
                 Address2 = viewModel.Address2,
                 City = viewModel.City,

@@ -17,7 +17,7 @@ namespace Common.Xamarin.Device.Channel.Specification
         public bool ReadOnly
         {
             get => !Edit;
-            set => value = Edit;
+            set => Edit = !value;
         }
     }
 }
