@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Common.Xamarin.Device.Alarm;
+using Common.Xamarin.Trip;
+using Common.Xamarin.Trip.Setting;
+using DeviceCloud.Domain;
 using TorbeRen.Models;
 using TorbeRen.Services;
 using TorbeRen.ViewModels;
@@ -209,6 +214,39 @@ namespace App.Tests
             // Channel 1: no alarm event, but 25 % at 08:15 is under its 30 % low limit until 08:30.
             Assert.Equal(TimeSpan.FromMinutes(15), channels["sensor1"].DurationOfAlarmOutsideOfEvents);
             Assert.Equal(TimeSpan.FromMinutes(15), channels["sensor1"].TotalTimeAlarmExceededMinimum);
+        }
+
+        [Fact]
+        public void EventPeriodsEndAtTheirOwnChannelsNextEvent()
+        {
+            DeviceAlarmViewModel Event(int minute, string channel, AlarmState state, string value) =>
+                new DeviceAlarmViewModel { Timestamp = new DateTime(2026, 12, 20, 8, minute, 0), Channel = channel, AlarmState = state, AlarmData = value };
+            // Newest first, as the logger sends them: the channels interleave, and channel 2's
+            // second high alarm turns low with no clear.
+            var trip = new TripViewModel
+            {
+                EndDate = new DateTime(2026, 12, 20, 9, 0, 0),
+                Settings = new ObservableCollection<TripSettingViewModel>
+                {
+                    new TripSettingViewModel { ChannelName = "sensor1", DataType = "Humidity", Min = 30, Max = 60 },
+                    new TripSettingViewModel { ChannelName = "sensor2", DataType = "Temperature", Min = 2, Max = 8 }
+                },
+                TripUploadData = new(),
+                TripUploadEvents = new ObservableCollection<DeviceAlarmViewModel>
+                {
+                    Event(50, "sensor2", AlarmState.AL_MIN, "1"), Event(40, "sensor2", AlarmState.AL_MAX, "9"),
+                    Event(30, "sensor1", AlarmState.AL_MIN_NORM, "35"), Event(20, "sensor2", AlarmState.AL_MAX_NORM, "7"),
+                    Event(10, "sensor1", AlarmState.AL_MIN, "20"), Event(0, "sensor2", AlarmState.AL_MAX, "9")
+                }
+            };
+
+            var processor = new TripDataAlarmProcessor(trip);
+            processor.CalculateAlarmSummaries();
+
+            var periods = processor.TripAlarmEvents.AlarmChannels.ToDictionary(c => c.Channel,
+                c => c.Measurements.Select(m => $"{m.ConditionType} {m.ConditionStarted:HH:mm}-{m.ConditionEnded:HH:mm} {m.ConditionEndedValue}"));
+            Assert.Equal(new[] { "ExceededMaximumValue 08:00-08:20 7", "ExceededMaximumValue 08:40-08:50 1", "ExceededMinimumValue 08:50-09:00 1" }, periods["sensor2"]);
+            Assert.Equal(new[] { "ExceededMinimumValue 08:10-08:30 35" }, periods["sensor1"]);
         }
     }
 }

@@ -57,9 +57,10 @@ namespace TorbeRen.Services
                     alarmEvents.AlarmChannels.Add(aceTemp);
                 }
                 else if (aceTemp.Channel != item.Channel) {
-                    FinalizeMeasurement(aemTemp, measurement);
-                    aemTemp = new AlarmEventMeasurement();
+                    // The other channel's period stays open for its own reset; this channel takes
+                    // up the period it left open, if any.
                     aceTemp = alarmEvents.FindChannel(item.Channel);
+                    aemTemp = aceTemp.Measurements.LastOrDefault(m => m.ConditionEnded == DateTime.MinValue) ?? new AlarmEventMeasurement();
                 }
 
                 switch (item.AlarmState) {
@@ -68,8 +69,9 @@ namespace TorbeRen.Services
                         // Repeated AL_MAX events while a max period is already open are ignored,
                         // so one period spans from the first AL_MAX to its reset.
                         if (aemTemp.ConditionType != AlarmConditionType.ExceededMaximumValue) {
-                            // Close out any previous aemTemp
-                            FinalizeMeasurement(aemTemp, measurement);
+                            // Close out any previous aemTemp at this event
+                            aemTemp.ConditionEnded = item.Timestamp;
+                            aemTemp.ConditionEndedValue = measurement;
 
                             aemTemp = new AlarmEventMeasurement() {
                                 ConditionSource = AlarmMeasurementSource.FromEvent,
@@ -83,8 +85,9 @@ namespace TorbeRen.Services
                     // Record the start of an alarm min condition when the state is AL_MIN
                     case AlarmState.AL_MIN:
                         if (aemTemp.ConditionType != AlarmConditionType.ExceededMinimumValue) {
-                            // Close out any previous aemTemp
-                            FinalizeMeasurement(aemTemp, measurement);
+                            // Close out any previous aemTemp at this event
+                            aemTemp.ConditionEnded = item.Timestamp;
+                            aemTemp.ConditionEndedValue = measurement;
 
                             aemTemp = new AlarmEventMeasurement() {
                                 ConditionSource = AlarmMeasurementSource.FromEvent,
@@ -118,8 +121,13 @@ namespace TorbeRen.Services
                 }
             }
             // A period still open after the last event is closed at the trip end date by
-            // FinalizeMeasurement.
+            // FinalizeMeasurement, in each channel with that channel's last event value.
             FinalizeMeasurement(aemTemp, measurement);
+            foreach (var channel in alarmEvents.AlarmChannels) {
+                foreach (var open in channel.Measurements.Where(m => m.ConditionEnded == DateTime.MinValue)) {
+                    FinalizeMeasurement(open, Double.Parse(TripData.TripUploadEvents.First(e => e.Channel == channel.Channel).AlarmData));
+                }
+            }
 
             // Construct a list of trip data sorted by channel and timestamp
             var allData = TripData.TripUploadData.OrderBy(a => a.Channel).ThenBy(a => a.Timestamp).ToList();
@@ -131,11 +139,10 @@ namespace TorbeRen.Services
 
             // Find all the trip data that is outside of the alarm measurement alarm (defined by event alarms)
             foreach (var value in allData) {
-                measurement = value.Data;
-
                 // Add the last alarm condition when we are changing alarm channels
                 if (value.Channel != aceTemp.Channel) {
-                    // close out the alarm data by creating the measurement
+                    // close out the alarm data by creating the measurement, with the last reading
+                    // of the channel it belongs to
                     FinalizeMeasurement(aemTemp, measurement);
                     // This is called even when aemTemp is empty, for example on the first reading.
                     // That relies on AccumulateMeasurement ignoring measurements with no
@@ -151,6 +158,7 @@ namespace TorbeRen.Services
                     }
                     
                 }
+                measurement = value.Data;
 
                 // If the trip data is greater than the max or less than the min we need to document an AlarmEventMeasurement instance
                 if (value.Data >= aceTemp.Max) {
@@ -230,7 +238,7 @@ namespace TorbeRen.Services
         /// given zero length instead of ending before it started. For example, a period starting at
         /// 10:05 with EndDate 10:00 ends at 10:05.
         /// </summary>
-        private void FinalizeMeasurement(AlarmEventMeasurement measurement, double dataValue = 0) {
+        private void FinalizeMeasurement(AlarmEventMeasurement measurement, double? dataValue = null) {
             if (measurement.ConditionType != AlarmConditionType.Unknown) {
                 // Check to see if the alarm started outside the trip date
                 // This can be a result of the data collecting longer than the trip duration
@@ -240,13 +248,12 @@ namespace TorbeRen.Services
                 else {
                     measurement.ConditionEnded = TripData.EndDate;
                 }
-                // A final value of exactly 0 is treated as "no value given", so a real reading of
-                // 0.0 is replaced by the starting value.
-                if (dataValue == 0) {
+                // With no value given the starting value is kept; a real reading of 0.0 is kept too.
+                if (dataValue == null) {
                     measurement.ConditionEndedValue = measurement.ConditionStartedValue;
                 }
                 else {
-                    measurement.ConditionEndedValue = dataValue;
+                    measurement.ConditionEndedValue = dataValue.Value;
                 }
             }
         }

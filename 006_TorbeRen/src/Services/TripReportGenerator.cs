@@ -35,9 +35,9 @@ namespace TorbeRen.Services
                 var lines = Regex.Split(reportData, "\n").ToList();
                 int startingLine = 0;
                 int linesPerPage = 49;
-                // Pagination counts text lines only. The loop below runs Count / 49 + 1 times, so
-                // 100 lines give pages of 49, 49 and 2.
-                var numberOfPages = lines.Count / linesPerPage;
+                // Pagination counts text lines only. The loop below runs (Count - 1) / 49 + 1
+                // times, so 100 lines give pages of 49, 49 and 2, and 98 lines two full pages.
+                var numberOfPages = (lines.Count - 1) / linesPerPage;
 
                 for (int i = 0; i <= numberOfPages; i++)
                 {

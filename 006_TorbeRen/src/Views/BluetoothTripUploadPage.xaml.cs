@@ -46,7 +46,7 @@ namespace TorbeRen.Views
         {
             // The whole job runs on the UI thread, so the PDF is built synchronously there and the
             // "Generating Report" text may not repaint before generation finishes.
-            Device.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {
@@ -67,10 +67,9 @@ namespace TorbeRen.Views
                     AlertBox.Title = "Report Completed";
                     AlertBox.Message = "The trip report is ready.";
 
-                    // The returned task is not awaited, so a failure inside the picker does not
-                    // reach the catch below. The buttons are re-enabled right after the picker
-                    // opens.
-                    App.SharedFileSharingController.OpenPdfInPickerAsync(reportFilePath);
+                    // A failure inside the picker reaches the catch below. The buttons are
+                    // re-enabled once the picker has opened.
+                    await App.SharedFileSharingController.OpenPdfInPickerAsync(reportFilePath);
 
                     NextButton.IsEnabled = true;
                     ToolbarReport.IsEnabled = true; ToolbarReport.IconUnicode = "\uf02f";
