@@ -61,8 +61,8 @@ namespace Common.Xamarin.User.Location
                 return null;
             }
 
-            // LocationUsers and Devices are turned into lists right away. IsActive goes back as a plain value, so a location
-            // read with a null flag returns as false.
+            // LocationUsers and Devices are turned into lists right away. IsActive goes back as a
+            // plain value, so a location read with a null flag returns as false.
             var netModel = new LocationVm
             {
                 Id = viewModel.Id,
