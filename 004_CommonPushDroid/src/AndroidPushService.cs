@@ -65,7 +65,7 @@ namespace Common.Push.Droid
             }
 
             // create android channel from NotificationChannel class
-            var notification = new NotificationChannel(NotificationChannelId,
+            var channel = new NotificationChannel(NotificationChannelId,
                 "All Notifications",
                 NotificationImportance.Default)
             {
@@ -77,7 +77,7 @@ namespace Common.Push.Droid
                 (NotificationManager)_activity.GetSystemService(Context.NotificationService);
             // Creating a channel that already exists does not change its importance, so later
             // edits here may not reach installed apps.
-            manager.CreateNotificationChannel(notification);
+            manager.CreateNotificationChannel(channel);
         }
     }
 }

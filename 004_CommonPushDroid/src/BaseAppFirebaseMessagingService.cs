@@ -19,8 +19,8 @@ namespace Common.Push.Droid
         public override void OnMessageReceived(RemoteMessage message)
         {
             // A payload without a "message" key is still shown, with no text.
-            message.Data.TryGetValue("message", out var scheduler);
-            CreateNotification(Ticker, Title, scheduler, message.Data);
+            message.Data.TryGetValue("message", out var messageText);
+            CreateNotification(Ticker, Title, messageText, message.Data);
         }
 
         private void CreateNotification(string ticker, string title, string desc,
