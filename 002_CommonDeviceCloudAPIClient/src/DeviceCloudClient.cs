@@ -47,7 +47,7 @@ namespace Common.DeviceCloud.APIClient
         class DebugHttpClientHandler : DelegatingHandler
         {
 
-            public DebugHttpClientHandler() : base(new System.Net.Http.HttpClientHandler()) { }
+            public DebugHttpClientHandler() : base(new HttpClientHandler()) { }
 
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
             {
