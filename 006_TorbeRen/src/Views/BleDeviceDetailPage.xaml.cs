@@ -70,10 +70,10 @@ namespace TorbeRen.Views
         private void UOM_StateChanged(object sender, StateChangedEventArgs e)
         {
             bool fahrenheitChecked = UOM_F.IsChecked.Value;
-            bool celchiusChecked = UOM_C.IsChecked.Value;
+            bool celsiusChecked = UOM_C.IsChecked.Value;
 
             //only one temperature scale should be checked at any time..do nothing if both selected
-            if (fahrenheitChecked && celchiusChecked)
+            if (fahrenheitChecked && celsiusChecked)
             {
                 // Both scales checked is skipped without changing the unit. With neither checked,
                 // no command runs and the unit stays as it was.
@@ -83,7 +83,7 @@ namespace TorbeRen.Views
             {
                 if (fahrenheitChecked)
                     ViewModel.FahrenheitSelectedCommand.Execute(null);
-                if (celchiusChecked)
+                if (celsiusChecked)
                     ViewModel.CelsiusSelectedCommand.Execute(null);
             }
         }
