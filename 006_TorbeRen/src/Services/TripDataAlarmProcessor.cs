@@ -214,7 +214,7 @@ namespace TorbeRen.Services
                     }
                 }
                 else {
-                    // Reset the alaram measurement
+                    // Reset the alarm measurement
                     if (aemTemp.ConditionSource != AlarmMeasurementSource.NotSpecified) {
                         aemTemp.ConditionEnded = value.Timestamp;
                         aemTemp.ConditionEndedValue = measurement;

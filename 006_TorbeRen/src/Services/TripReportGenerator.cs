@@ -300,7 +300,7 @@ namespace TorbeRen.Services
                     sb.Append($"No readings available in the trip data.");
                 }
 
-                // Trip channel sumamry data
+                // Trip channel summary data
                 foreach (var summary in tripSummaries)
                 {
                     var tripSummary = summary.Value;
