@@ -61,7 +61,7 @@ namespace TorbeRen.Views
                     // number, e.g. "05-Mar-2024 14:07:09 A123.pdf". Two reports made in the same
                     // second get the same path.
                     string reportFilePath = Path.Combine(App.SharedFileSharingController.PdfDirectory, string.Format("{0:dd-MMM-yyyy HH:mm:ss} {1}.pdf", DateTime.Now, ViewModel.SerialNum));
-                    Services.TripReportGenerator.GeneratePDFReport(ViewModel.CommunicationController.Trip, ViewModel.TripDownloadExceptions, ViewModel.CommunicationController, ViewModel.UserOptions, reportFilePath);
+                    TripReportGenerator.GeneratePDFReport(ViewModel.CommunicationController.Trip, ViewModel.TripDownloadExceptions, ViewModel.CommunicationController, ViewModel.UserOptions, reportFilePath);
 
                     AlertBox.AlertType = "Info";
                     AlertBox.Title = "Report Completed";
