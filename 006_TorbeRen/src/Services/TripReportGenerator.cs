@@ -139,8 +139,7 @@ namespace TorbeRen.Services
                     sb.Append($"TRIP NOTES\n");
                     sb.Append($"----------------------------------------------------------------------------------\n");
                     // Notes are wrapped at single spaces into lines of at most 70 characters.
-                    string lines = LineBreakParagraph(options.Notes, 70);
-                    sb.Append($"{lines}\n");
+                    sb.Append($"{LineBreakParagraph(options.Notes, 70)}\n");
                 }
 
                 if (options.IncludeDeviceSettings)
@@ -400,8 +399,7 @@ namespace TorbeRen.Services
                     sb.Append($"\n\n----------------------------------------------------------------------------------\n");
                     // Padding the label to 60 characters pushes "Dated" further along the same
                     // line.
-                    string spaces = PadColumn("Verification Signature", 60);
-                    sb.Append($"{spaces} Dated\n");
+                    sb.Append($"{PadColumn("Verification Signature", 60)} Dated\n");
                 }
             }
             catch (Exception ex)

@@ -277,8 +277,7 @@ namespace TorbeRen.ViewModels
             u.ConfirmPassword = "password";
             u.UserPreferences = new List<UserPreferenceViewModel>();
             UserPreferenceViewModel p = new UserPreferenceViewModel();
-            UnitOfMeasure uom = CommunicationController.DeviceUnitOfMeasure;
-            p.UpdateUom(uom);
+            p.UpdateUom(CommunicationController.DeviceUnitOfMeasure);
             p.DataTypeName = "Temperature";
             p.UserId = 0;
             p.Id = 1;

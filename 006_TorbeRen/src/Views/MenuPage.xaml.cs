@@ -38,8 +38,7 @@ namespace TorbeRen.Views
 
                 // Navigation uses Key, never Title, so renaming a displayed title keeps routing
                 // intact.
-                var id = ((HomeMenuItem)e.SelectedItem).Key;
-                await App.RootPage.NavigateFromMenu(id);
+                await App.RootPage.NavigateFromMenu(((HomeMenuItem)e.SelectedItem).Key);
             };
         }
     }
