@@ -419,18 +419,18 @@ namespace TorbeRen.Services
         /// </summary>
         private static string PadColumn(string value, int length)
         {
-            StringBuilder hold = new StringBuilder();
+            StringBuilder padding = new StringBuilder();
             for (int i = 0; i < length; i++)
             {
-                hold.Append(" ");
+                padding.Append(" ");
             }
 
             if (String.IsNullOrEmpty(value))
             {
-                return hold.ToString();
+                return padding.ToString();
             }
 
-            value += hold.ToString();
+            value += padding.ToString();
             return value.Substring(0, length);
         }
 
