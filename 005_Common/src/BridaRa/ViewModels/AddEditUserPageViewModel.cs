@@ -230,22 +230,22 @@ namespace BridaRa.ViewModels
         /// <summary>
         /// True only when the logged-in user is an administrator, as set in LoadUser.
         /// </summary>
-        private bool _isAdminCheckboxVisble;
+        private bool _isAdminCheckboxVisible;
         public bool IsAdminCheckboxVisble
         {
-            get { return _isAdminCheckboxVisble; }
-            set { SetProperty(ref _isAdminCheckboxVisble, value); }
+            get { return _isAdminCheckboxVisible; }
+            set { SetProperty(ref _isAdminCheckboxVisible, value); }
         }
 
         /// <summary>
         /// Computed once in LoadUser from the edited user, the logged-in user and the account's
         /// service level.
         /// </summary>
-        private bool _isDeleteVisble;
+        private bool _isDeleteVisible;
         public bool IsDeleteVisble
         {
-            get { return _isDeleteVisble; }
-            set { SetProperty(ref _isDeleteVisble, value); }
+            get { return _isDeleteVisible; }
+            set { SetProperty(ref _isDeleteVisible, value); }
         }
 
         private bool _emailSelected;
