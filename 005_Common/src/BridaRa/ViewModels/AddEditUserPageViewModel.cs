@@ -398,13 +398,13 @@ namespace BridaRa.ViewModels
         /// the argument is the country's dial_code, which becomes DialCode when the entry is
         /// tapped.
         /// </summary>
-        private Action CountryCodeSelected(string countryName)
+        private Action CountryCodeSelected(string dialCode)
         {
-            void Del()
+            void SetDialCode()
             {
-                 DialCode = countryName;
+                 DialCode = dialCode;
             }
-            return Del;
+            return SetDialCode;
         }
 
         /// <summary>
@@ -905,13 +905,13 @@ namespace BridaRa.ViewModels
                 {
                     if (l.Id > 0 && !string.IsNullOrEmpty(l.Name))
                     {
-                        LocationItem u = new LocationItem
+                        LocationItem item = new LocationItem
                         {
                             Name = l.Name,
                             Selected = true,
                             Location = l
                         };
-                        _userLocations.Add(u);
+                        _userLocations.Add(item);
                     }
                 }
             }
