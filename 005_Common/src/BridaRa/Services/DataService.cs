@@ -464,9 +464,9 @@ namespace BridaRa.Services
                 {
                     var result = await client.GetAsync(id);
 
-                    var obj = JsonConvert.DeserializeObject<List<DeviceAlarmVm>>(result.Content.ReadAsStringAsync().Result);
+                    var alarms = JsonConvert.DeserializeObject<List<DeviceAlarmVm>>(result.Content.ReadAsStringAsync().Result);
 
-                    return obj.Select(deviceAlarm => deviceAlarm.ToViewModel())
+                    return alarms.Select(deviceAlarm => deviceAlarm.ToViewModel())
                         .ToList();
                 }
             }
@@ -518,12 +518,12 @@ namespace BridaRa.Services
 
                 // The events get the same JSON, Base64 and UTF-8 encoding as the trip data, in a
                 // second file part.
-                var content1 = new ByteArrayContent((Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(trip.TripUploadEvents))))));
-                content1.Headers.ContentDisposition = new ContentDispositionHeaderValue("TripUploadEvents")
+                var eventsContent = new ByteArrayContent((Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(trip.TripUploadEvents))))));
+                eventsContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("TripUploadEvents")
                 {
                     FileName = "TripUploadEvents.txt"
                 };
-                formData.Add(content1);
+                formData.Add(eventsContent);
 
                 var url = _apiUrl + "/api/Trips";
 
