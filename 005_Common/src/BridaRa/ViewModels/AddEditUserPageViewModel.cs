@@ -94,8 +94,8 @@ namespace BridaRa.ViewModels
         /// Country entries deserialized in LoadUser; DoShowCountriesList lists them by name and the
         /// PhoneNumber getter looks up a display mask by dial_code.
         /// </summary>
-        private List<Models.Country> _countriesList;
-        public List<Models.Country> CountriesList
+        private List<Country> _countriesList;
+        public List<Country> CountriesList
         {
             get { return _countriesList; }
             set { SetProperty(ref _countriesList, value); }
@@ -385,7 +385,7 @@ namespace BridaRa.ViewModels
         {
             var config = new ActionSheetConfig();
             config.Title = "Select a country";
-            foreach (Models.Country country in CountriesList)
+            foreach (Country country in CountriesList)
             {
                 config.Add(country.name, CountryCodeSelected(country.dial_code));
             }
@@ -447,7 +447,7 @@ namespace BridaRa.ViewModels
         {
             // The country list is read again from the embedded resource on every load.
             string Json = await typeof(AddEditUserPageViewModel).Assembly.GetManifestResourceStream("Common.Xamarin.User.Location.countriesCodes.json").ReadAllTextAsync();
-            CountriesList = JsonConvert.DeserializeObject<List<Models.Country>>(Json);
+            CountriesList = JsonConvert.DeserializeObject<List<Country>>(Json);
 
             IsAdminCheckboxVisble = _authenticationService.LoggedInUser.IsAdmin;
 
@@ -627,7 +627,7 @@ namespace BridaRa.ViewModels
             }
 
             // Preferences are rebuilt from the unit checkboxes here rather than in their setters.
-            System.Collections.Generic.List<UserPreferenceViewModel> prefs = SelectedUser.UserPreferences;
+            List<UserPreferenceViewModel> prefs = SelectedUser.UserPreferences;
 
             //If the user does not have preferences, add defaults for all the checkboxes
             if (prefs == null)
@@ -637,7 +637,7 @@ namespace BridaRa.ViewModels
                 // (Millibars, then Inches Mercury, otherwise Millimeters Mercury), one fixed
                 // humidity entry and two fixed carbon dioxide entries. The Id and UomId values are
                 // written exactly as listed.
-                prefs = new System.Collections.Generic.List<UserPreferenceViewModel>();
+                prefs = new List<UserPreferenceViewModel>();
 
                 //Temperature preference
                 if (CelsiusSelected)

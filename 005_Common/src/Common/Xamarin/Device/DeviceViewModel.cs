@@ -644,7 +644,7 @@ namespace Common.Xamarin.Device
 
         public long? LocationId { get; set; }
 
-        public System.DateTime LastNistSync { get; set; }
+        public DateTime LastNistSync { get; set; }
 
         public string PredecessorSerialNumber { get; set; }
 

@@ -54,7 +54,7 @@ namespace Common.Xamarin.Device.Summary
                 Id = viewModel.Id,
                 SerialNumber = viewModel.SerialNumber,
                 DeviceName = viewModel.DeviceName,
-                Channels = viewModel.Channels?.Select((Channel.ChannelStateViewModel channel) => channel.ToNetModel()).ToList(),
+                Channels = viewModel.Channels?.Select((ChannelStateViewModel channel) => channel.ToNetModel()).ToList(),
                 WifiStrength = viewModel.WifiStrength,
                 Battery = viewModel.Battery,
                 LocationName = viewModel.LocationName,
