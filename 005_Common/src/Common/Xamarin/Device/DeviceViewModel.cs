@@ -746,9 +746,8 @@ namespace Common.Xamarin.Device
             newModel.IsActive = this.IsActive;
             newModel.TimeZone = this.TimeZone;
             newModel.DeviceModel = this.DeviceModel;
-            // The source must have a summary. If Clone returns something other than a
-            // DeviceSummaryViewModel, the cast gives null, which the setter ignores.
-            newModel.DeviceSummary = this.DeviceSummary.Clone() as DeviceSummaryViewModel;
+            // The source must have a summary.
+            newModel.DeviceSummary = this.DeviceSummary.Clone();
             newModel.LoggingInterval = this.LoggingInterval;
             newModel.Altitude = this.Altitude;
             newModel.IsEthernetOnline = this.IsEthernetOnline;
@@ -760,7 +759,7 @@ namespace Common.Xamarin.Device
             // Settings are added to the collection the constructor created, one clone per source
             // setting, in the same order.
             foreach (var setting in DeviceSettings) {
-                newModel.DeviceSettings.Add(setting.Clone() as DeviceSettingViewModel);
+                newModel.DeviceSettings.Add(setting.Clone());
             }
 
             return newModel;

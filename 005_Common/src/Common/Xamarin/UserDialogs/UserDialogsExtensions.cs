@@ -49,8 +49,8 @@ namespace Common.Xamarin.UserDialogs
             }
             catch (Exception ex)
             {
-                var title = (string)null;
-                var message = (string)null;
+                string title = null;
+                string message = null;
 
                 if (ex is ApiException apiException)
                 {
