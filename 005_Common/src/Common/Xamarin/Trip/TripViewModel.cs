@@ -37,7 +37,7 @@ namespace Common.Xamarin.Trip
             // Null collections stay null. TripUploadData keeps the net DeviceDataVm elements
             // without converting them, while settings and alarm events are converted one by one.
             // This mapping does not set the two URL properties.
-            var viewModel = new TripViewModel()
+            return new TripViewModel()
             {
                 Name = netModel.Name,
                 Id = netModel.Id,
@@ -57,8 +57,6 @@ namespace Common.Xamarin.Trip
                     .ToObservableCollection(),
                 IsAlarmWrapped = netModel.IsAlarmWrapped
             };
-
-            return viewModel;
         }
 
         public static TripVm ToTripVm(this TripViewModel viewModel)
@@ -70,7 +68,7 @@ namespace Common.Xamarin.Trip
 
             // Reverse of the overload above: each collection becomes a List, with null staying
             // null, and the two URL properties are not sent.
-            var netModel = new TripVm()
+            return new TripVm()
             {
                 Name = viewModel.Name,
                 Id = viewModel.Id,
@@ -88,7 +86,6 @@ namespace Common.Xamarin.Trip
                 TripUploadEvents = viewModel.TripUploadEvents?.Select(deviceAlarm => deviceAlarm.ToNetModel()).ToList(),
                 IsAlarmWrapped = viewModel.IsAlarmWrapped
             };
-            return netModel;
         }
 
 
@@ -104,7 +101,7 @@ namespace Common.Xamarin.Trip
                 return null;
             }
 
-            var viewModel = new TripViewModel()
+            return new TripViewModel()
             {
                 Name = netModel.Name,
                 Id = netModel.Id,
@@ -123,8 +120,6 @@ namespace Common.Xamarin.Trip
                 TripUploadDataUrl = netModel.TripUploadDataUrl,
                 TripUploadEventsUrl = netModel.TripUploadEventsUrl
             };
-
-            return viewModel;
         }
 
         public static TripDocVm ToTripDocVm(this TripViewModel viewModel)
@@ -136,7 +131,7 @@ namespace Common.Xamarin.Trip
 
             // TripUploadData and TripUploadEvents are not written here, so loaded data and events
             // are not carried into a TripDocVm; only the URLs are.
-            var netModel = new TripDocVm()
+            return new TripDocVm()
             {
                 Name = viewModel.Name,
                 Id = viewModel.Id,
@@ -154,7 +149,6 @@ namespace Common.Xamarin.Trip
                 TripUploadDataUrl = viewModel.TripUploadDataUrl,
                 TripUploadEventsUrl = viewModel.TripUploadEventsUrl
             };
-            return netModel;
         }
     }
 

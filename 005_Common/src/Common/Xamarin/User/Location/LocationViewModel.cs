@@ -32,7 +32,7 @@ namespace Common.Xamarin.User.Location
             // A null user or device list stays null rather than becoming empty, and each element
             // is converted by its own ToViewModel extension. The nullable IsActive on the net
             // model turns null into false.
-            var viewModel = new LocationViewModel()
+            return new LocationViewModel()
             {
                 Id = netModel.Id,
                 AccountId = netModel.AccountId,
@@ -50,8 +50,6 @@ namespace Common.Xamarin.User.Location
                 IsActive = netModel.IsActive ?? false
 
             };
-
-            return viewModel;
         }
 
         public static LocationVm ToNetModel(this LocationViewModel viewModel)
@@ -63,7 +61,7 @@ namespace Common.Xamarin.User.Location
 
             // LocationUsers and Devices are turned into lists right away. IsActive goes back as a
             // plain value, so a location read with a null flag returns as false.
-            var netModel = new LocationVm
+            return new LocationVm
             {
                 Id = viewModel.Id,
                 AccountId = viewModel.AccountId,
@@ -80,7 +78,6 @@ namespace Common.Xamarin.User.Location
                 Devices = viewModel.Devices?.Select(device => device.ToNetModel()).ToList(),
                 IsActive = viewModel.IsActive
             };
-            return netModel;
         }
     }
 

@@ -27,7 +27,7 @@ namespace Common.Xamarin.User.Preferences
             }
 
             // A straight field copy. The only renaming is the net model's UoMId to UomId.
-            var viewModel = new UserPreferenceViewModel()
+            return new UserPreferenceViewModel()
             {
                 Id = netModel.Id,
                 UserId = netModel.UserId,
@@ -37,8 +37,6 @@ namespace Common.Xamarin.User.Preferences
                 UomId = netModel.UoMId
 
             };
-
-            return viewModel;
         }
 
         /// <summary>
@@ -52,7 +50,7 @@ namespace Common.Xamarin.User.Preferences
                 return null;
             }
 
-            var netModel = new UserPreferenceVm()
+            return new UserPreferenceVm()
             {
                 Id = viewModel.Id,
                 UserId = viewModel.UserId,
@@ -61,7 +59,6 @@ namespace Common.Xamarin.User.Preferences
                 UnitLabel = viewModel.UnitLabel,
                 UoMId = viewModel.UomId
             };
-            return netModel;
         }
     }
 
