@@ -174,8 +174,7 @@ namespace BridaRa.Services
 
         public Task CreateDeviceAsync(DeviceViewModel device)
         {
-            var newDeviceVm = device.ToNetModel();
-            return _api.CreateDevice(newDeviceVm, _authSvc.Token.AccessToken);
+            return _api.CreateDevice(device.ToNetModel(), _authSvc.Token.AccessToken);
         }
 
         public Task EditDevice(DeviceViewModel device)

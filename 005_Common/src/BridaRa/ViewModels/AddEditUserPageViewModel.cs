@@ -469,8 +469,7 @@ namespace BridaRa.ViewModels
                 {
                     using (UserDialogs.Instance.Loading(null, null, null, true))
                     {
-                        UserViewModel u = await _userService.GetUser(id);
-                        SelectedUser = u;
+                        SelectedUser = await _userService.GetUser(id);
                     }
                     SelectedUser.Password = CommonStringResources.CensoredPassword;
                     SelectedUser.ConfirmPassword = CommonStringResources.CensoredPassword;
@@ -932,8 +931,7 @@ namespace BridaRa.ViewModels
                 LocationLabel = string.Format(CommonStringResources.LocationCount, 0);
                 return;
             }
-            int? count = LocationItems.Count(x => x.Selected);
-            LocationLabel = string.Format(CommonStringResources.LocationCount, count);
+            LocationLabel = string.Format(CommonStringResources.LocationCount, LocationItems.Count(x => x.Selected));
         }
 
         /// <summary>
