@@ -166,7 +166,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 		/// Listed in the order SerialNumber hands them to BitConverter, least significant first, so
 		/// byte 5 of the information value is the most significant byte of the serial number.
 		/// </summary>
-		private static int byteOffestSerialNumA = 8;
+		private static int byteOffsetSerialNumA = 8;
 
 		private static int byteOffsetSerialNumB = 7;
 
@@ -429,7 +429,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 					// With bytes 5-8 equal to 0x00, 0x01, 0x02, 0x03 the array is {0x03, 0x02,
 					// 0x01, 0x00}, which ToInt32 on a little-endian platform reads as 0x00010203 =
 					// 66051; ToInt32 is signed, so byte 5 of 0x80 or more gives a negative number.
-					var unsignedIntBytes = new List<byte> { InfoBytes[byteOffestSerialNumA], InfoBytes[byteOffsetSerialNumB], InfoBytes[byteOffsetSerialNumC], InfoBytes[byteOffsetSerialNumD] }.ToArray();
+					var unsignedIntBytes = new List<byte> { InfoBytes[byteOffsetSerialNumA], InfoBytes[byteOffsetSerialNumB], InfoBytes[byteOffsetSerialNumC], InfoBytes[byteOffsetSerialNumD] }.ToArray();
 					var serialNum = BitConverter.ToInt32(unsignedIntBytes, 0);
 					return serialNum.ToString();
 				}
