@@ -1304,26 +1304,26 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				configInfoCharacteristicBytes[configByteOffsetSecurityByte] = SecurityByte;
 
 				// date
-				var yearlow = BitConverter.GetBytes(0)[0];
-				var yearhigh = BitConverter.GetBytes(DateTime.Now.Minute)[0];
-				var month = BitConverter.GetBytes(DateTime.Now.Hour)[0];
+				var zeroByte = BitConverter.GetBytes(0)[0];
+				var minute = BitConverter.GetBytes(DateTime.Now.Minute)[0];
+				var hour = BitConverter.GetBytes(DateTime.Now.Hour)[0];
 				var day = BitConverter.GetBytes(DateTime.Now.Day)[0];
-				var hour = BitConverter.GetBytes(DateTime.Now.Month)[0];
-				var minutes = BitConverter.GetBytes(DateTime.Now.Year)[0];
-				var seconds = BitConverter.GetBytes(DateTime.Now.Year)[1];
+				var month = BitConverter.GetBytes(DateTime.Now.Month)[0];
+				var yearLow = BitConverter.GetBytes(DateTime.Now.Year)[0];
+				var yearHigh = BitConverter.GetBytes(DateTime.Now.Year)[1];
 				// Going by the values assigned above, the frame is SetDateTimeByte (64), the
 				// year's high and then low byte, month, day, hour, minute, a zero byte and
 				// SecurityByte, nine bytes taken from local time.
 				var dateTimeBits = new List<byte>
 				{
 					SetDateTimeByte,
-					seconds,
-					minutes,
-					hour,
-					day,
+					yearHigh,
+					yearLow,
 					month,
-					yearhigh,
-					yearlow,
+					day,
+					hour,
+					minute,
+					zeroByte,
 					SecurityByte
 				};
 
