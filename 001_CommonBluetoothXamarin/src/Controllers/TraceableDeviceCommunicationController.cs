@@ -1257,28 +1257,28 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				}
 
 				// logging interval
-				var interval =
+				var intervalHrs =
 					Convert.ToString(ConfigInfoCharacteristic.HoursLoggingSliderValue, 2).PadLeft(8, '0');
 				var intervalMin = Convert
 					.ToString(ConfigInfoCharacteristic.MinutesLoggingSliderValue, 2)
 					.PadLeft(8, '0');
 				// The binary round trip returns the slider value unchanged; Convert.ToByte throws
 				// above 255, which fails the whole save.
-				configInfoCharacteristicBytes[configByteOffsetIntervalHrs] = Convert.ToByte(Convert.ToInt32(interval, 2));
+				configInfoCharacteristicBytes[configByteOffsetIntervalHrs] = Convert.ToByte(Convert.ToInt32(intervalHrs, 2));
 				configInfoCharacteristicBytes[configByteOffsetIntervalMin] = Convert.ToByte(Convert.ToInt32(intervalMin, 2));
 
 				// first array
-				var firstArrayHigh = BitConverter.GetBytes((short)(float.Parse(ConfigInfoCharacteristic.CH1Low.Value) * 10));
+				var ch1LowBytes = BitConverter.GetBytes((short)(float.Parse(ConfigInfoCharacteristic.CH1Low.Value) * 10));
 				// Limits are scaled to signed tenths and truncated by the short cast: 25.5 becomes
 				// 255, bytes {0xFF, 0x00}, and the high byte goes to the lower offset, matching
 				// the decoders.
-				configInfoCharacteristicBytes[configByteOffsetChan1MinLow] = firstArrayHigh[1];
-				configInfoCharacteristicBytes[configByteOffsetChan1MinHigh] = firstArrayHigh[0];
+				configInfoCharacteristicBytes[configByteOffsetChan1MinLow] = ch1LowBytes[1];
+				configInfoCharacteristicBytes[configByteOffsetChan1MinHigh] = ch1LowBytes[0];
 
 				// second array
-				var secondArray = BitConverter.GetBytes((short)(float.Parse(ConfigInfoCharacteristic.CH1High.Value) * 10));
-				configInfoCharacteristicBytes[configByteOffsetChan1MaxLow] = secondArray[1];
-				configInfoCharacteristicBytes[configByteOffsetChan1MaxHigh] = secondArray[0];
+				var ch1HighBytes = BitConverter.GetBytes((short)(float.Parse(ConfigInfoCharacteristic.CH1High.Value) * 10));
+				configInfoCharacteristicBytes[configByteOffsetChan1MaxLow] = ch1HighBytes[1];
+				configInfoCharacteristicBytes[configByteOffsetChan1MaxHigh] = ch1HighBytes[0];
 
 				// third array
 				var channelTwoLow = float.Parse(ConfigInfoCharacteristic.CH2Low.Value);
@@ -1291,14 +1291,14 @@ namespace Common.Bluetooth.Xamarin.Controllers
 					channelTwoHigh = UnitConverters.BLEConvertToCelsius(channelTwoHigh);
 				}
 
-				var third = BitConverter.GetBytes((short)(channelTwoLow * 10));
-				configInfoCharacteristicBytes[configByteOffsetChan2MinLow] = third[1];
-				configInfoCharacteristicBytes[configByteOffsetChan2MinHigh] = third[0];
+				var ch2LowBytes = BitConverter.GetBytes((short)(channelTwoLow * 10));
+				configInfoCharacteristicBytes[configByteOffsetChan2MinLow] = ch2LowBytes[1];
+				configInfoCharacteristicBytes[configByteOffsetChan2MinHigh] = ch2LowBytes[0];
 
 				// fourth array
-				var fourth = BitConverter.GetBytes((short)(channelTwoHigh * 10));
-				configInfoCharacteristicBytes[configByteOffsetChan2MaxLow] = fourth[1];
-				configInfoCharacteristicBytes[configByteOffsetChan2MaxHigh] = fourth[0];
+				var ch2HighBytes = BitConverter.GetBytes((short)(channelTwoHigh * 10));
+				configInfoCharacteristicBytes[configByteOffsetChan2MaxLow] = ch2HighBytes[1];
+				configInfoCharacteristicBytes[configByteOffsetChan2MaxHigh] = ch2HighBytes[0];
 
 				// fifth array
 				configInfoCharacteristicBytes[configByteOffsetSecurityByte] = SecurityByte;
