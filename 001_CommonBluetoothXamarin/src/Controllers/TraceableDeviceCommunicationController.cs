@@ -865,22 +865,22 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			ConfigInfoCharacteristic.UnitPreferenceValue = ConfigInfoCharacteristic.FahrenheitSelected == true ? UnitOfMeasure.Fahrenheit : UnitOfMeasure.Celsius;
 			ConfigInfoCharacteristic.AlarmEnabled = ConfigInfoCharacteristic.AlarmEnabledSelected;
 
-			var enabled = string.Empty;
+			var startModeBits = string.Empty;
 			// The start mode becomes two binary digits, matching the slice DeviceStartMode reads
 			// at index 6; Undefined and any other value become "11".
 			switch (ConfigInfoCharacteristic.StartModeValue)
 			{
 				case StartMode.ImmediateStart:
-					enabled = "00";
+					startModeBits = "00";
 					break;
 				case StartMode.PushButtonStart:
-					enabled = "01";
+					startModeBits = "01";
 					break;
 				case StartMode.DelayedTimeStart:
-					enabled = "10";
+					startModeBits = "10";
 					break;
 				default:
-					enabled = "11";
+					startModeBits = "11";
 					break;
 			}
 
@@ -894,7 +894,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 							   alarmState +
 							   ((int)ConfigInfoCharacteristic.UnitPreferenceValue) +
 							   ((int)ConfigInfoCharacteristic.MemoryModeValue) +
-							   enabled;
+							   startModeBits;
 
 			return Convert.ToInt32(statusString, 2).ToString();
 		}
