@@ -701,8 +701,8 @@ namespace Common.Bluetooth.Xamarin.Controllers
 					// Signed tenths: 0xFF at offset 7 and 0xCE at offset 8 become {0xCE, 0xFF},
 					// which little-endian ToInt16 reads as -50, i.e. -5.0. The other three limits
 					// decode their pairs the same way.
-					var intByteString = new List<byte> { ConfigBytes[configByteOffsetChan1MinHigh], ConfigBytes[configByteOffsetChan1MinLow] }.ToArray();
-					var value = BitConverter.ToInt16(intByteString, 0);
+					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan1MinHigh], ConfigBytes[configByteOffsetChan1MinLow] }.ToArray();
+					var value = BitConverter.ToInt16(limitBytes, 0);
 					return (float)(value / 10.0);
 				}
 				catch
@@ -718,8 +718,8 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			{
 				try
 				{
-					var intString = new List<byte> { ConfigBytes[configByteOffsetChan1MaxHigh], ConfigBytes[configByteOffsetChan1MaxLow] }.ToArray();
-					var value = BitConverter.ToInt16(intString, 0);
+					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan1MaxHigh], ConfigBytes[configByteOffsetChan1MaxLow] }.ToArray();
+					var value = BitConverter.ToInt16(limitBytes, 0);
 					return (float)(value / 10.0);
 				}
 				catch
@@ -740,8 +740,8 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			{
 				try
 				{
-					var intString = new List<byte> { ConfigBytes[configByteOffsetChan2MinHigh], ConfigBytes[configByteOffsetChan2MinLow] }.ToArray();
-					var value = BitConverter.ToInt16(intString, 0);
+					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan2MinHigh], ConfigBytes[configByteOffsetChan2MinLow] }.ToArray();
+					var value = BitConverter.ToInt16(limitBytes, 0);
 					return (float)(value / 10.0);
 				}
 				catch
@@ -757,8 +757,8 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			{
 				try
 				{
-					var intString = new List<byte> { ConfigBytes[configByteOffsetChan2MaxHigh], ConfigBytes[configByteOffsetChan2MaxLow] }.ToArray();
-					var value = BitConverter.ToInt16(intString, 0);
+					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan2MaxHigh], ConfigBytes[configByteOffsetChan2MaxLow] }.ToArray();
+					var value = BitConverter.ToInt16(limitBytes, 0);
 					return (float)(value / 10.0);
 				}
 				catch
