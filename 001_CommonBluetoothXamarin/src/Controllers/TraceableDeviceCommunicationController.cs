@@ -430,8 +430,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 					// 0x01, 0x00}, which ToInt32 on a little-endian platform reads as 0x00010203 =
 					// 66051; ToInt32 is signed, so byte 5 of 0x80 or more gives a negative number.
 					var unsignedIntBytes = new List<byte> { InfoBytes[byteOffsetSerialNumA], InfoBytes[byteOffsetSerialNumB], InfoBytes[byteOffsetSerialNumC], InfoBytes[byteOffsetSerialNumD] }.ToArray();
-					var serialNum = BitConverter.ToInt32(unsignedIntBytes, 0);
-					return serialNum.ToString();
+					return BitConverter.ToInt32(unsignedIntBytes, 0).ToString();
 				}
 				catch (Exception e)
 				{
@@ -555,8 +554,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			{
 				try
 				{
-					var alarmEnabledInt = StatusBits[statusBitAlarmEnabled];
-					return alarmEnabledInt.ToString() == "1";
+					return StatusBits[statusBitAlarmEnabled].ToString() == "1";
 				}
 				catch
 				{
@@ -575,8 +573,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			{
 				try
 				{
-					var newDataFlagInt = StatusBits[statusBitNewDataFlag];
-					return newDataFlagInt.ToString();
+					return StatusBits[statusBitNewDataFlag].ToString();
 				}
 				catch
 				{
@@ -594,8 +591,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			{
 				try
 				{
-					var packetFlagInt = StatusBits[statusBitPacketFlag];
-					return packetFlagInt.ToString();
+					return StatusBits[statusBitPacketFlag].ToString();
 				}
 				catch
 				{
@@ -702,8 +698,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 					// which little-endian ToInt16 reads as -50, i.e. -5.0. The other three limits
 					// decode their pairs the same way.
 					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan1MinHigh], ConfigBytes[configByteOffsetChan1MinLow] }.ToArray();
-					var value = BitConverter.ToInt16(limitBytes, 0);
-					return (float)(value / 10.0);
+					return (float)(BitConverter.ToInt16(limitBytes, 0) / 10.0);
 				}
 				catch
 				{
@@ -719,8 +714,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				try
 				{
 					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan1MaxHigh], ConfigBytes[configByteOffsetChan1MaxLow] }.ToArray();
-					var value = BitConverter.ToInt16(limitBytes, 0);
-					return (float)(value / 10.0);
+					return (float)(BitConverter.ToInt16(limitBytes, 0) / 10.0);
 				}
 				catch
 				{
@@ -741,8 +735,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				try
 				{
 					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan2MinHigh], ConfigBytes[configByteOffsetChan2MinLow] }.ToArray();
-					var value = BitConverter.ToInt16(limitBytes, 0);
-					return (float)(value / 10.0);
+					return (float)(BitConverter.ToInt16(limitBytes, 0) / 10.0);
 				}
 				catch
 				{
@@ -758,8 +751,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				try
 				{
 					var limitBytes = new List<byte> { ConfigBytes[configByteOffsetChan2MaxHigh], ConfigBytes[configByteOffsetChan2MaxLow] }.ToArray();
-					var value = BitConverter.ToInt16(limitBytes, 0);
-					return (float)(value / 10.0);
+					return (float)(BitConverter.ToInt16(limitBytes, 0) / 10.0);
 				}
 				catch
 				{
