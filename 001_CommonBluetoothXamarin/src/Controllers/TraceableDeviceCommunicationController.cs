@@ -1359,7 +1359,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			Trip.TripUploadData = new ObservableCollection<DeviceDataVm>();
 			Trip.TripUploadEvents = new ObservableCollection<DeviceAlarmViewModel>();
 			var firstSetting = new TripSettingViewModel(loggedInUser.UserPreferences);
-			firstSetting.ChannelName = Utils.Sensors.Sensor1;
+			firstSetting.ChannelName = Sensors.Sensor1;
 			firstSetting.Min = ChannelOneLowAlarm;
 			firstSetting.Max = ChannelOneHighAlarm;
 			firstSetting.DataType = "Humidity";
@@ -1372,7 +1372,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				Trip.Settings.Add(firstSetting);
 			}
 			var secondSetting = new TripSettingViewModel(loggedInUser.UserPreferences);
-			secondSetting.ChannelName = Channels == 2 ? Utils.Sensors.Sensor2 : Utils.Sensors.Sensor1;
+			secondSetting.ChannelName = Channels == 2 ? Sensors.Sensor2 : Sensors.Sensor1;
 			secondSetting.Min = ChannelTwoLowAlarm;
 			secondSetting.Max = ChannelTwoHighAlarm;
 			secondSetting.DataType = "Temperature";
@@ -1500,7 +1500,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			if (Channels == 2 && DeviceDataVmFactory.TryCreate(
 			Trip.AccountId,
 			Trip.SerialNumber,
-			Utils.Sensors.Sensor1,
+			Sensors.Sensor1,
 			CurrentDataPointTimestamp,
 			bytes[offset + tripDataOffsetChan1ReadingMSB],
 			bytes[offset + tripDataOffsetChan1ReadingLSB],
@@ -1512,7 +1512,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 			if (DeviceDataVmFactory.TryCreate(
 			Trip.AccountId,
 			Trip.SerialNumber,
-			Channels == 2 ? Utils.Sensors.Sensor2 : Utils.Sensors.Sensor1,
+			Channels == 2 ? Sensors.Sensor2 : Sensors.Sensor1,
 			CurrentDataPointTimestamp,
 			bytes[offset + tripDataOffsetChan2ReadingMSB],
 			bytes[offset + tripDataOffsetChan2ReadingLSB],
@@ -1539,10 +1539,10 @@ namespace Common.Bluetooth.Xamarin.Controllers
 				PacketsRead += 11;
 				RaiseTripUploadedPacket(PacketsRead);
 				var alarmViewModel = new DeviceAlarmViewModel();
-				alarmViewModel.Channel = bytes[tripDataOffsetAlarmChannels] == 0 ? Utils.Sensors.Sensor1 : Utils.Sensors.Sensor2;
+				alarmViewModel.Channel = bytes[tripDataOffsetAlarmChannels] == 0 ? Sensors.Sensor1 : Sensors.Sensor2;
 				if (Channels == 1)
 				{
-					alarmViewModel.Channel = Utils.Sensors.Sensor1;
+					alarmViewModel.Channel = Sensors.Sensor1;
 				}
 				// Codes 0 to 12 map to AlarmState values; any other code leaves AlarmState at the
 				// new view model's default.
