@@ -200,9 +200,9 @@ namespace Common.Bluetooth.Xamarin.Services
             if (connection.IsSuccessful())
             {
                 GattServer = connection.GattServer;
-                Observer.Subscribe(GattServer, async observer =>
+                Observer.Subscribe(GattServer, async state =>
                 {
-                    if (observer == ConnectionState.Disconnected)
+                    if (state == ConnectionState.Disconnected)
                         await CloseConnection();
                 });
             }
