@@ -243,8 +243,7 @@ namespace Common.Bluetooth.Xamarin.Services
             if (listServiceCharacteristics != null)
                 foreach (var characteristic in listServiceCharacteristics)
                 {
-                    var characterModelService = new BleGattCharacteristicViewModel(serviceId, characteristic);
-                    selectedPeripheral.Services.FirstOrDefault(arg => arg.Guid == serviceId).Characteristic.Add(characterModelService);
+                    selectedPeripheral.Services.FirstOrDefault(arg => arg.Guid == serviceId).Characteristic.Add(new BleGattCharacteristicViewModel(serviceId, characteristic));
                 }
             return true;
         }
