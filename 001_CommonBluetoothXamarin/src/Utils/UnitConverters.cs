@@ -47,12 +47,12 @@ namespace Common.Bluetooth.Xamarin.Utils
         {
             if (SelectedChannel != null)
             {
-                double minCelsius = sett.Min;
-                double maxCelsius = sett.Max;
+                double minPressure = sett.Min;
+                double maxPressure = sett.Max;
                 // Both bounds are scaled by a fixed factor and rounded to two decimals; the
                 // channel label is not checked here. For example, 1000 becomes 29.53.
-                sett.Min = (float)Math.Round(minCelsius * 0.0295300586, 2, MidpointRounding.AwayFromZero);
-                sett.Max = (float)Math.Round(maxCelsius * 0.0295300586, 2, MidpointRounding.AwayFromZero);
+                sett.Min = (float)Math.Round(minPressure * 0.0295300586, 2, MidpointRounding.AwayFromZero);
+                sett.Max = (float)Math.Round(maxPressure * 0.0295300586, 2, MidpointRounding.AwayFromZero);
                 sett.UnitLabel = SelectedChannel.UnitLabel;
             }
         }
@@ -61,12 +61,12 @@ namespace Common.Bluetooth.Xamarin.Utils
         {
             if (SelectedChannel != null)
             {
-                double minCelsius = sett.Min;
-                double maxCelsius = sett.Max;
+                double minPressure = sett.Min;
+                double maxPressure = sett.Max;
                 // Uses a different factor and rounds to one decimal. For example, 1000 becomes
                 // 750.1.
-                sett.Min = (float)Math.Round(minCelsius * 0.7500637554, 1, MidpointRounding.AwayFromZero);
-                sett.Max = (float)Math.Round(maxCelsius * 0.7500637554, 1, MidpointRounding.AwayFromZero);
+                sett.Min = (float)Math.Round(minPressure * 0.7500637554, 1, MidpointRounding.AwayFromZero);
+                sett.Max = (float)Math.Round(maxPressure * 0.7500637554, 1, MidpointRounding.AwayFromZero);
                 sett.UnitLabel = SelectedChannel.UnitLabel;
             }
         }
