@@ -1029,7 +1029,7 @@ namespace Common.Bluetooth.Xamarin.Controllers
 		}
 
 		/// <summary>
-		/// Suncs all device configurations with the passed in configuration bytes.
+		/// Syncs all device configurations with the passed in configuration bytes.
 		/// </summary>
 		/// <param name="bytes">Bytes.</param>
 		private void UpdateConfiguration(byte[] bytes)
