@@ -7,7 +7,6 @@ using Common.Bluetooth.Xamarin.ViewModels;
 using Common.Xamarin.User;
 using Common.Xamarin.User.Preferences;
 using Common.Xamarin.Utils;
-using DeviceCloud.Domain;
 using TorbeRen.Models;
 
 namespace TorbeRen.ViewModels
